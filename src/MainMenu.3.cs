@@ -96,8 +96,8 @@ public partial class MainMenu : Photon.MonoBehaviour{
 							// Ready is broadcast only to others because the local portrait is
 							// updated directly on the next line. The argument order must match the
 							// sendPartyFrame receiver.
-							photonView.RPC("sendPartyFrame",PhotonTargets.Others,DB.activeParty[0], DB.activeParty[1], DB.activeParty[2], DB.activeParty[3], DB.playerName, DB.level, PhotonNetwork.player.ID, ready, PhotonNetwork.isMasterClient);
-							updatePortraits (0, DB.activeParty[0], DB.activeParty[1], DB.activeParty[2], DB.activeParty[3], DB.playerName, DB.level, PhotonNetwork.isMasterClient, ready);
+							photonView.RPC("sendPartyFrame",PhotonTargets.Others,(int)DB.activeParty[0], (int)DB.activeParty[1], (int)DB.activeParty[2], (int)DB.activeParty[3], DB.playerName, DB.level, PhotonNetwork.player.ID, ready, PhotonNetwork.isMasterClient);
+							updatePortraits (0, (int)DB.activeParty[0], (int)DB.activeParty[1], (int)DB.activeParty[2], (int)DB.activeParty[3], DB.playerName, DB.level, PhotonNetwork.isMasterClient, ready);
 							if(DB.tutorialProgress == 106 && tutorialDialog!=null){
 								tutorialDialog.changeString(DB.tutorialStrings[20]);tutorialDialog.show = true; menuMode = -1; DB.tutorialProgress = 107; tutorialFinger.activate(UISliders[2].myTransform, UISliders[2].myTransform, Vector3.zero, Vector3.zero);squelchTutorialInput = true;//tutorial dialog
 							}
@@ -135,8 +135,8 @@ public partial class MainMenu : Photon.MonoBehaviour{
 							// Opening a sub-menu marks this player not ready, so the master cannot
 							// start a quest while someone is still editing gear.
 							ready = false;
-							photonView.RPC("sendPartyFrame",PhotonTargets.Others,DB.activeParty[0], DB.activeParty[1], DB.activeParty[2], DB.activeParty[3], DB.playerName, DB.level, PhotonNetwork.player.ID, ready, PhotonNetwork.isMasterClient);
-							updatePortraits (0, DB.activeParty[0], DB.activeParty[1], DB.activeParty[2], DB.activeParty[3], DB.playerName, DB.level, PhotonNetwork.isMasterClient, ready);
+							photonView.RPC("sendPartyFrame",PhotonTargets.Others,(int)DB.activeParty[0], (int)DB.activeParty[1], (int)DB.activeParty[2], (int)DB.activeParty[3], DB.playerName, DB.level, PhotonNetwork.player.ID, ready, PhotonNetwork.isMasterClient);
+							updatePortraits (0, (int)DB.activeParty[0], (int)DB.activeParty[1], (int)DB.activeParty[2], (int)DB.activeParty[3], DB.playerName, DB.level, PhotonNetwork.isMasterClient, ready);
 							menuState = "equip";
 							selectHero(0);
 							// deadenInput blocks the release branches for half a second, so the
@@ -496,7 +496,7 @@ public partial class MainMenu : Photon.MonoBehaviour{
 							}else if(grabbedGear != -1){
 								// A gear grab needs a selected hero. selectedHeroSlot indexes
 								// activeParty.
-								int currentSlot = DB.activeParty[selectedHeroSlot];
+								int currentSlot = (int)DB.activeParty[selectedHeroSlot];
 								grabbedItemID = DB.heroes.heroes[currentSlot].equipment[grabbedGear].id;
 								grabbedItemRank = DB.heroes.heroes[currentSlot].equipment[grabbedGear].rank;
 								grabbedItemReturnPrice = DB.heroes.heroes[currentSlot].equipment[grabbedGear].returnPrice;
@@ -711,7 +711,7 @@ public partial class MainMenu : Photon.MonoBehaviour{
 						//GEAR SELECT ITEM:
 						for(int i = 0; i < gearIcons.Length; i++){
 							if(hit.transform == gearIcons[i].transform){//tap item - expand slection glow around it and update description with item.
-								int currentSlot = DB.activeParty[selectedHeroSlot];
+								int currentSlot = (int)DB.activeParty[selectedHeroSlot];
 								PlaySound(0);
 								itemSelectGlow.localScale = new Vector3(1.4f, 1.4f, 1.4f);
 								itemSelectGlow.position = hit.transform.position + new Vector3(0f,0f,-0.3f);
@@ -825,7 +825,7 @@ public partial class MainMenu : Photon.MonoBehaviour{
 					selectedGearSlot = -1;
 					selectedBagSlot = -1;
 					int currentSlot = -1;
-					if(selectedHeroSlot > -1){currentSlot = DB.activeParty[selectedHeroSlot];}
+					if(selectedHeroSlot > -1){currentSlot = (int)DB.activeParty[selectedHeroSlot];}
 					if(validDestination(hit.transform)){//in a valid destination:
 						// A valid drop swaps the source and destination slots, so an item already
 						// at the destination moves back to where the dragged item came from.
@@ -958,7 +958,7 @@ public partial class MainMenu : Photon.MonoBehaviour{
 						itemSelectGlow.position = inventoryIcons[grabbedInv].transform.position + new Vector3(0f,0f,-0.3f);
 						selectedBagSlot = grabbedInv;
 					}else if(grabbedGear!=-1){//return to gear
-						int currentSlot = DB.activeParty[selectedHeroSlot];
+						int currentSlot = (int)DB.activeParty[selectedHeroSlot];
 						DB.heroes.heroes[currentSlot].equipment[grabbedGear].id = grabbedItemID;
 						DB.heroes.heroes[currentSlot].equipment[grabbedGear].rank = grabbedItemRank;
 						DB.heroes.heroes[currentSlot].equipment[grabbedGear].returnPrice = grabbedItemReturnPrice;
