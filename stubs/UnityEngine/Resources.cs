@@ -103,6 +103,10 @@ namespace UnityEngine
                     {
                         SetMembers(component, fields, fixups);
                     }
+                    if (component is MonoBehaviour)
+                    {
+                        Defaults(component, 0);
+                    }
                 }
             }
             if (e.TryGetProperty("children", out JsonElement children))
@@ -132,6 +136,33 @@ namespace UnityEngine
                     if (f != null) f.SetValue(target, v); else prop.SetValue(target, v);
                 };
                 set(Value(p.Value, mt, set, fixups));
+            }
+        }
+
+        // Unity's serializer leaves no serialized array, string or [Serializable] class null: empty ones stand in.
+        static void Defaults(object o, int depth)
+        {
+            foreach (FieldInfo f in o.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance))
+            {
+                Type t = f.FieldType;
+                if (f.GetValue(o) != null || typeof(Object).IsAssignableFrom(t))
+                {
+                    continue;
+                }
+                if (t.IsArray)
+                {
+                    f.SetValue(o, Array.CreateInstance(t.GetElementType(), 0));
+                }
+                else if (t == typeof(string))
+                {
+                    f.SetValue(o, "");
+                }
+                else if (t.IsClass && t.IsSerializable && depth < 7 && t.GetConstructor(Type.EmptyTypes) != null)
+                {
+                    object n = Activator.CreateInstance(t);
+                    Defaults(n, depth + 1);
+                    f.SetValue(o, n);
+                }
             }
         }
 
@@ -198,6 +229,7 @@ namespace UnityEngine
             {
                 object o = Activator.CreateInstance(t, true);
                 SetMembers(o, e, fixups);
+                Defaults(o, 1);
                 return o;
             }
             throw new InvalidDataException("Prefab: cannot read " + e.GetRawText() + " as " + t.Name + ".");
