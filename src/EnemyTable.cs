@@ -1,0 +1,5 @@
+[System.Serializable]
+public class EnemyTable
+{
+    public EnemyData[] enemies;
+}

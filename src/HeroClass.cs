@@ -1,0 +1,6 @@
+public enum HeroClass
+{
+    melee,
+    support,
+    ranged
+}

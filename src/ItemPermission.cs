@@ -1,0 +1,5 @@
+[System.Serializable]
+public class ItemPermission
+{
+    public ItemType[] itemTypes;
+}

@@ -1,0 +1,11 @@
+public enum ItemType
+{
+    weapon,
+    armor,
+    helmet,
+    boots,
+    trinket,
+    cache,
+    bow,
+    staff
+}

@@ -1,0 +1,7 @@
+[System.Serializable]
+public class MapData
+{
+    public int questPin;
+    public string mapPath;
+    public int musicTrack;
+}

@@ -1,0 +1,6 @@
+[System.Serializable]
+public class MusicTrack
+{
+    public string thePath;
+    public float volumeAdjust;
+}

@@ -1,0 +1,5 @@
+[System.Serializable]
+public class PullData
+{
+    public SpawnGroup[] spawnGroups;
+}

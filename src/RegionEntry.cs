@@ -1,0 +1,6 @@
+[System.Serializable]
+public class RegionEntry
+{
+    public CloudRegionCode theRegion;
+    public string theName;
+}

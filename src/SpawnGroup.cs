@@ -1,0 +1,7 @@
+[System.Serializable]
+public class SpawnGroup
+{
+    public enemyID[] enemies;
+    public bool rightSide;
+    public float timeDelay;
+}

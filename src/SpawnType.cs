@@ -1,0 +1,12 @@
+public enum SpawnType
+{
+    bat,
+    ratmancer,
+    darkknight,
+    darkmage,
+    darkrogue,
+    dummy,
+    spirit,
+    goblin,
+    goblinshaman
+}

@@ -1,0 +1,8 @@
+[System.Serializable]
+public class TalentData
+{
+    public string name;
+    public string description;
+    public bool active;
+    public StatPack bonus;
+}

@@ -1,0 +1,6 @@
+[System.Serializable]
+public class ZoneTable
+{
+    public ZoneData[] zones;
+    public RewardData[] rewards;
+}
