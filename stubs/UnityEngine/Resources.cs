@@ -157,7 +157,7 @@ namespace UnityEngine
                 {
                     f.SetValue(o, "");
                 }
-                else if (t.IsClass && t.IsSerializable && depth < 7 && t.GetConstructor(Type.EmptyTypes) != null)
+                else if (t.IsClass && t.IsDefined(typeof(SerializableAttribute), false) && depth < 7 && t.GetConstructor(Type.EmptyTypes) != null)
                 {
                     object n = Activator.CreateInstance(t);
                     Defaults(n, depth + 1);
