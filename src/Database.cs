@@ -145,7 +145,7 @@ public class Database : MonoBehaviour
         {
             ZoneData zone = zones.zones[z];
             List<QuestData> quests = new List<QuestData>();
-            if (zoneOpen(z))
+            if (zoneOpen(z) && (z == 0 || !tutorialMode))
             {
                 int bossPull = findBossPull(zone);
                 int normalQuests = Mathf.Min(normalQuestsPerZone, zone.maps.Length);
@@ -157,9 +157,15 @@ public class Database : MonoBehaviour
                         quest.pulls[p] = randomNormalPull(zone, bossPull);
                         quest.pullZones[p] = z;
                     }
+                    if (tutorialMode)
+                    {
+                        // The battle tutorial plays the first zone's first pull alone.
+                        quest.pulls = new int[] { 0, -1, -1, -1 };
+                        quest.pullZones = new int[] { z, -1, -1, -1 };
+                    }
                     quests.Add(quest);
                 }
-                if (bossPull != -1 && !zone.bossDefeated)
+                if (bossPull != -1 && !zone.bossDefeated && !tutorialMode)
                 {
                     QuestData quest = newQuest(quests.Count, zone.maxLevel, questReward.bossReward);
                     quest.boss = true;

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -71,7 +72,13 @@ public class DatabaseTests : IDisposable
         db.generateQuests();
         ZoneData[] zones = db.zones.zones;
 
-        // a new game: zone 0 (two quests and its boss), the test zone 6, nothing else open
+        // the new game's battle tutorial: zone 0's first pull alone, nothing else open
+        Assert.All(zones[0].generatedQuests, q => Assert.Equal(new[] { 0, -1, -1, -1 }, q.pulls));
+        Assert.All(zones.Skip(1), z => Assert.Empty(z.generatedQuests));
+        db.tutorialMode = false;
+        db.generateQuests();
+
+        // past the tutorial: zone 0 (two quests and its boss), the test zone 6, nothing else open
         Assert.Equal(3, zones[0].generatedQuests.Length);
         for (int z = 1; z < 6; z++)
         {
