@@ -1,0 +1,5 @@
+[System.Serializable]
+public class ActionList
+{
+    public ActionData[] actionList = new ActionData[0];
+}

@@ -1,0 +1,8 @@
+public enum ActorState
+{
+    idle,
+    moving,
+    attacking,
+    specialAction,
+    dead
+}

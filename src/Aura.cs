@@ -1,0 +1,6 @@
+[System.Serializable]
+public class Aura
+{
+    public int stacks;
+    public float time;
+}
