@@ -145,7 +145,7 @@ public class Database : MonoBehaviour
         {
             ZoneData zone = zones.zones[z];
             List<QuestData> quests = new List<QuestData>();
-            if (zoneOpen(z) && (z == 0 || !tutorialMode))
+            if (zoneOpen(z))
             {
                 int bossPull = findBossPull(zone);
                 int normalQuests = Mathf.Min(normalQuestsPerZone, zone.maps.Length);
@@ -157,7 +157,7 @@ public class Database : MonoBehaviour
                         quest.pulls[p] = randomNormalPull(zone, bossPull);
                         quest.pullZones[p] = z;
                     }
-                    if (tutorialMode)
+                    if (tutorialMode && z == 0)
                     {
                         // The battle tutorial plays the first zone's first pull alone.
                         quest.pulls = new int[] { 0, -1, -1, -1 };

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -72,9 +71,9 @@ public class DatabaseTests : IDisposable
         db.generateQuests();
         ZoneData[] zones = db.zones.zones;
 
-        // the new game's battle tutorial: zone 0's first pull alone, nothing else open
+        // the new game's battle tutorial: zone 0's first pull alone, and no boss yet
+        Assert.Equal(2, zones[0].generatedQuests.Length);
         Assert.All(zones[0].generatedQuests, q => Assert.Equal(new[] { 0, -1, -1, -1 }, q.pulls));
-        Assert.All(zones.Skip(1), z => Assert.Empty(z.generatedQuests));
         db.tutorialMode = false;
         db.generateQuests();
 
