@@ -164,7 +164,7 @@ public static class MenuLayout
 
         // Stats: 16 rows 0.51 apart on the stat slider, ten of them inside the panel.
         Slider(s[5], -4.6f, 0f, -4.6f, -12f, false);
-        P(m.statSlider, s[5], 0f, 3f);
+        P(m.statSlider, s[5], 0f, 0f);
         P(m.statPanelTop, s[5], 1.6f, 3.05f);
         P(m.statPanelBottom, s[5], 1.6f, -1.65f);
         b.Box("statWindow", s[5].transform, 1.6f, 0.7f, StatWindow, 3.4f, 5.4f);
@@ -172,7 +172,7 @@ public static class MenuLayout
         {
             MainMenu.StatSlot slot = m.statSlots[i];
             slot.myTextRend = Rend(slot.myText);
-            Transform row = SceneBuilder.Box(P(slot.myTransform, m.statSlider, 1.6f, -0.51f * i).gameObject, StatSelect, 3.2f, 0.48f).transform;
+            Transform row = SceneBuilder.Box(P(slot.myTransform, m.statSlider, 1.6f, 3f - 0.51f * i).gameObject, StatSelect, 3.2f, 0.48f).transform;
             row.name = "statSlots";
             P(slot.myIcon, row, -1.3f, 0f, -0.05f).enabled = false;
             P(slot.myText, row, -0.9f, 0.1f, -0.05f);
@@ -315,7 +315,7 @@ public static class MenuLayout
         P(m.mapFader, null, 0f, 0f, -2.5f).enabled = false;
         m.mapFader.transform.localScale = new Vector3(20f, 12f, 1f);
         m.mapFader.material.color = new Color(0f, 0f, 0f, 0f);
-        P(m.plaqueRoot, null, 0f, -100f);
+        P(m.plaqueRoot, m.mapGroup, 0f, 0f);
         P(m.rewardPlaqueTextTop, m.plaqueRoot, 0.5f, 1.9f, -0.5f);
         P(m.rewardPlaqueText, m.plaqueRoot, 0.5f, 1.6f, -0.5f);
         P(m.rewardPlaqueEdge, m.plaqueRoot, 2f, 1.6f, -0.5f);
