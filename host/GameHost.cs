@@ -17,7 +17,6 @@ public class GameHost
 {
     public const float frameTime = 1f / 30f;
     public bool ended;
-    public int frames;
     readonly StringBuilder output = new StringBuilder();
     Camera cam;
     int masks;
@@ -33,7 +32,6 @@ public class GameHost
         SceneManager.sceneLoader = Load;
         GameObject db = (GameObject)UnityEngine.Object.Instantiate(Resources.Load<GameObject>("DATABASE"));
         db.name = "DATABASE";
-        UnityEngine.Object.DontDestroyOnLoad(db);
         SceneManager.LoadScene("mainmenu");
         // The frame that loads the menu, then the player's first second.
         Frames(31);
@@ -84,7 +82,6 @@ public class GameHost
         for (int i = 0; i < n && !ended; i++)
         {
             Player.Step(frameTime);
-            frames++;
         }
     }
 
@@ -181,7 +178,7 @@ public class GameHost
         {
             return error;
         }
-        if (!Physics.Raycast(cam.ScreenPointToRay(p), out RaycastHit hit, 1000f, masks))
+        if (!Physics.Raycast(cam.ScreenPointToRay(p), out _, 1000f, masks))
         {
             return "nothing to hit at " + name;
         }

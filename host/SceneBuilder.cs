@@ -18,7 +18,6 @@ public class SceneBuilder
     public readonly HashSet<string> unset = new HashSet<string>();
     public readonly HashSet<string> nullElements = new HashSet<string>();
     public readonly Dictionary<string, Func<int, string>> names = new Dictionary<string, Func<int, string>>();
-    readonly HashSet<GameObject> hidden = new HashSet<GameObject>();
     GameObject scriptObject;
 
     /// <summary>A new scene object, kept inactive until Activate so that no Awake runs early.</summary>
@@ -65,18 +64,12 @@ public class SceneBuilder
         return script;
     }
 
-    /// <summary>Leaves an object inactive when the scene starts (as a disabled object in the scene).</summary>
-    public void Hide(GameObject go)
-    {
-        hidden.Add(go);
-    }
-
     /// <summary>Turns the scene on: every object (so every Awake) first, the scene script last.</summary>
     public void Activate()
     {
         foreach (GameObject go in objects)
         {
-            if (go != scriptObject && !hidden.Contains(go) && go != null)
+            if (go != scriptObject && go != null)
             {
                 go.SetActive(true);
             }
@@ -217,12 +210,6 @@ public class SceneBuilder
         {
             f.SetValue(target, value);
         }
-    }
-
-    /// <summary>Sets a public field by name where the component has it (other helpers' components).</summary>
-    public static void Set(object target, string field, object value)
-    {
-        target.GetType().GetField(field)?.SetValue(target, value);
     }
 
     public static LayerMask Mask(params int[] layers)

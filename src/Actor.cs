@@ -439,8 +439,8 @@ public class Actor : Photon.MonoBehaviour
         Effect[] fx = brain.deathEffects;
         if (fx.Length > 0)
         {
-            nextDeathEffect = (nextDeathEffect + 1) % fx.Length;
             fx[nextDeathEffect].Play(myTransform.position, null, size);
+            nextDeathEffect = (nextDeathEffect + 1) % fx.Length;
         }
         myCollider.enabled = false;
         if (!isHero)

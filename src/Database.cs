@@ -152,16 +152,11 @@ public class Database : MonoBehaviour
                 for (int i = 0; i < normalQuests; i++)
                 {
                     QuestData quest = newQuest(quests.Count, Mathf.Clamp(level + i, zone.minLevel, zone.maxLevel), (questReward)Random.Range(0, 5));
-                    for (int p = 0; p < pullsPerQuest; p++)
+                    // The battle tutorial plays the first zone's first pull alone.
+                    for (int p = 0; p < (tutorialMode && z == 0 ? 1 : pullsPerQuest); p++)
                     {
-                        quest.pulls[p] = randomNormalPull(zone, bossPull);
+                        quest.pulls[p] = tutorialMode && z == 0 ? 0 : randomNormalPull(zone, bossPull);
                         quest.pullZones[p] = z;
-                    }
-                    if (tutorialMode && z == 0)
-                    {
-                        // The battle tutorial plays the first zone's first pull alone.
-                        quest.pulls = new int[] { 0, -1, -1, -1 };
-                        quest.pullZones = new int[] { z, -1, -1, -1 };
                     }
                     quests.Add(quest);
                 }

@@ -7,7 +7,6 @@ public class SoundMachine : MonoBehaviour
     public AudioClip[] sounds;
     public AudioSource source;
     public float volume = 1f;
-    public int lastPlayed = -1;
 
     void Awake()
     {
@@ -30,7 +29,6 @@ public class SoundMachine : MonoBehaviour
 
     public void Play(int which)
     {
-        lastPlayed = which;
         source.PlayOneShot(sounds[which], volume);
     }
 }

@@ -6,14 +6,22 @@ using UnityEngine.SceneManagement;
 using Xunit;
 
 // The battle ("main") through MotherBrain as host/ builds it: one test a job, then the rules.
-public class BattleTests
+public class BattleTests : IDisposable
 {
     string save = Path.Combine(Path.GetTempPath(), "battle-" + Guid.NewGuid().ToString("N"));
     GameHost host;
 
+    public void Dispose()
+    {
+        Player.Reset();
+        if (Directory.Exists(save))
+        {
+            Directory.Delete(save, true);
+        }
+    }
+
     static Database DB => GameObject.Find("DATABASE").GetComponent<Database>();
-    static MotherBrain FindBrain() => UnityEngine.Object.FindObjectsOfType<MotherBrain>().FirstOrDefault();
-    static MotherBrain Brain => FindBrain();
+    static MotherBrain Brain => UnityEngine.Object.FindObjectsOfType<MotherBrain>().FirstOrDefault();
     static Actor A(string name) => Brain.actorList.First(a => a != null && a.name == name + "(Clone)");
     static Actor[] Spawned => Brain.actorList.Where(a => a != null && a.inUse && !a.isHero && !a.isHeroMinion).ToArray();
 
@@ -45,7 +53,7 @@ public class BattleTests
         db.bossQuest = q.boss;
         db.arenaMode = q.arena;
         SceneManager.LoadScene("main");
-        WaitFor(() => FindBrain() != null && Brain.actorList.Length > 0, 5f);
+        WaitFor(() => Brain != null && Brain.actorList.Length > 0, 5f);
         return db;
     }
 

@@ -5,11 +5,6 @@ using System.Collections.Generic;
 
 internal static class PhotonCloud
 {
-    // Photon's error codes for a refused join or create.
-    internal const short GameIdAlreadyExists = 32766;
-    internal const short GameFull = 32765;
-    internal const short GameClosed = 32764;
-
     static readonly Dictionary<string, Room> rooms = new Dictionary<string, Room>();
 
     internal static void Reset()
@@ -23,20 +18,13 @@ internal static class PhotonCloud
         return rooms.Count;
     }
 
-    // Joins the named room, or creates it when it does not exist. With mayJoin false only a new room is
-    // accepted (CreateRoom). Returns null and the error code when the room refuses the player.
-    internal static Room Enter(string name, RoomOptions options, bool mayJoin, PhotonPlayer player, out short error)
+    // Joins the named room, or creates it when it does not exist (only this process's player comes in).
+    internal static Room Enter(string name, RoomOptions options, PhotonPlayer player)
     {
         Room room;
         if (!rooms.TryGetValue(name, out room))
         {
             room = rooms[name] = new Room(name, options);
-        }
-        error = room.PlayerCount == 0 ? (short)0 : !mayJoin ? GameIdAlreadyExists : !room.IsOpen ? GameClosed
-            : room.MaxPlayers > 0 && room.PlayerCount >= room.MaxPlayers ? GameFull : (short)0;
-        if (error != 0)
-        {
-            return null;
         }
         room.Add(player);
         return room;

@@ -174,19 +174,18 @@ public static class PhotonNetwork
 
     public static bool CreateRoom(string roomName)
     {
-        return EnterRoom(roomName, null, false);
+        return EnterRoom(roomName, null);
     }
 
     public static bool JoinOrCreateRoom(string roomName, RoomOptions roomOptions, TypedLobby typedLobby)
     {
-        return EnterRoom(roomName, roomOptions, true);
+        return EnterRoom(roomName, roomOptions);
     }
 
     // Offline: a local room at once, this player its master, OnJoinedRoom a frame later. Online: the cloud
-    // answers a frame later with OnJoinedRoom or OnPhotonJoinRoomFailed / OnPhotonCreateRoomFailed.
-    static bool EnterRoom(string roomName, RoomOptions options, bool mayJoin)
+    // answers a frame later with OnJoinedRoom; not connected, OnPhotonJoinRoomFailed.
+    static bool EnterRoom(string roomName, RoomOptions options)
     {
-        string failed = mayJoin ? "OnPhotonJoinRoomFailed" : "OnPhotonCreateRoomFailed";
         if (offline)
         {
             if (currentRoom != null)
@@ -210,7 +209,7 @@ public static class PhotonNetwork
         {
             Schedule(delegate
             {
-                UnityEngine.Player.Broadcast(failed, new object[] { new object[] { (short)-3, "Client is not on the Master Server." } });
+                UnityEngine.Player.Broadcast("OnPhotonJoinRoomFailed", new object[] { new object[] { (short)-3, "Client is not on the Master Server." } });
             });
             return false;
         }
@@ -221,16 +220,8 @@ public static class PhotonNetwork
             {
                 return;
             }
-            short error;
-            Room joined = PhotonCloud.Enter(roomName, options, mayJoin, player, out error);
-            if (joined == null)
-            {
-                state = State.ConnectedToMaster;
-                UnityEngine.Player.Broadcast(failed, new object[] { new object[] { error, "Room \"" + roomName + "\" refused the player." } });
-                return;
-            }
             state = State.Joined;
-            currentRoom = joined;
+            currentRoom = PhotonCloud.Enter(roomName, options, player);
             UnityEngine.Player.Broadcast("OnJoinedRoom");
         });
         return true;
@@ -304,7 +295,6 @@ public static class PhotonNetwork
             view.viewID = AllocateViewID(view.viewID);
             view.ownerId = player.ID;
         }
-        view.instantiationData = data;
         return go;
     }
 

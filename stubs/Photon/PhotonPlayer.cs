@@ -4,10 +4,4 @@ public class PhotonPlayer
 {
     // The actor number in the room; -1 while not in a room.
     public int ID { get; internal set; } = -1;
-    public string NickName { get; set; } = "";
-
-    public bool IsMasterClient
-    {
-        get { return PhotonNetwork.masterClient == this; }
-    }
 }

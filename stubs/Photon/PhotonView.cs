@@ -10,7 +10,6 @@ public class PhotonView : UnityEngine.MonoBehaviour
     public int viewID;
     // The actor number of the owner; 0 = a scene object, controlled by the master client.
     public int ownerId;
-    public object[] instantiationData;
 
     public PhotonPlayer owner
     {

@@ -11,18 +11,10 @@ public class Room
     internal Room(string name, RoomOptions options)
     {
         Name = name;
-        if (options != null)
-        {
-            IsVisible = options.IsVisible;
-            MaxPlayers = options.MaxPlayers;
-        }
     }
 
     public string Name { get; private set; }
     public bool IsOpen { get; set; } = true;
-    public bool IsVisible { get; set; } = true;
-    // 0 = no limit.
-    public int MaxPlayers { get; set; }
 
     public int PlayerCount
     {

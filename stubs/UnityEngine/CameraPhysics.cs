@@ -11,15 +11,6 @@ namespace UnityEngine
         public float orthographicSize { get; set; } = 5f;
         public float aspect => (float)Screen.width / Screen.height;
 
-        public static Camera main
-        {
-            get
-            {
-                Camera[] all = Object.FindObjectsOfType<Camera>();
-                return all.FirstOrDefault(c => c.enabled && c.gameObject.tag == "MainCamera") ?? all.FirstOrDefault();
-            }
-        }
-
         // Viewport (0..1, 0..1, distance along the view) to the world.
         public Vector3 ViewportToWorldPoint(Vector3 v)
         {
@@ -75,7 +66,7 @@ namespace UnityEngine
                     if (Hit(ray, b, out float d) && d <= maxDistance && d < best)
                     {
                         best = d;
-                        hitInfo = new RaycastHit { collider = box, distance = d, point = ray.origin + ray.direction * d };
+                        hitInfo = new RaycastHit { collider = box, point = ray.origin + ray.direction * d };
                     }
                 }
             }

@@ -73,8 +73,8 @@ namespace UnityEngine
                     return base.bounds;
                 }
                 string[] lines = (text.text ?? "").Split('\n');
-                float w = lines.Max(l => l.Length) * 0.1f * text.characterSize * Math.Abs(transform.lossyScale.x);
-                float h = (text.text ?? "") == "" ? 0f : lines.Length * 0.2f * text.characterSize * Math.Abs(transform.lossyScale.y);
+                float w = lines.Max(l => l.Length) * 0.1f * Math.Abs(transform.lossyScale.x);
+                float h = (text.text ?? "") == "" ? 0f : lines.Length * 0.2f * Math.Abs(transform.lossyScale.y);
                 Vector3 p = transform.position;
                 return new Bounds(new Vector3(p.x + w / 2f, p.y - h / 2f, p.z), new Vector3(w, h, 0f));
             }
@@ -92,7 +92,6 @@ namespace UnityEngine
     {
         public string text { get; set; } = "";
         public Color color { get; set; } = Color.white;
-        public float characterSize { get; set; } = 1f;
     }
 
     public sealed class AudioClip : Object
@@ -146,11 +145,6 @@ namespace UnityEngine
         public void Play()
         {
             isPlaying = true;
-        }
-
-        public void Stop()
-        {
-            isPlaying = false;
         }
     }
 

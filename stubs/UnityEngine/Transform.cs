@@ -20,10 +20,6 @@ namespace UnityEngine
         }
 
         public Transform root => parentTransform == null ? this : parentTransform.root;
-        public int childCount => children.Count;
-        public Transform GetChild(int index) => children[index];
-
-        public void SetParent(Transform p) => SetParent(p, true);
 
         public void SetParent(Transform p, bool worldPositionStays)
         {
@@ -45,20 +41,6 @@ namespace UnityEngine
             }
         }
 
-        public Transform Find(string n)
-        {
-            Transform t = this;
-            foreach (string part in n.Split('/'))
-            {
-                t = t.children.Find(c => c.name == part);
-                if (t == null)
-                {
-                    return null;
-                }
-            }
-            return t;
-        }
-
         static float Div(float a, float b) => b == 0f ? 0f : a / b;
 
         public Vector3 position
@@ -73,15 +55,8 @@ namespace UnityEngine
             set => localRotation = parentTransform == null ? value : Quaternion.Inverse(parentTransform.rotation) * value;
         }
 
-        public Vector3 eulerAngles
-        {
-            get => rotation.eulerAngles;
-            set => rotation = Quaternion.Euler(value);
-        }
-
         public Vector3 localEulerAngles
         {
-            get => localRotation.eulerAngles;
             set => localRotation = Quaternion.Euler(value);
         }
 
