@@ -1,4 +1,5 @@
 using UnityEngine;
+using static SceneBuilder;
 
 /// <summary>
 /// The "main" scene (a battle): MotherBrain's camera, the battlefield borders and positions, the
@@ -166,16 +167,5 @@ public static class BattleLayout
         }
         b.Activate();
         return m;
-    }
-
-    static Transform P(Component c, Component parent, float x, float y, float z = 0f)
-    {
-        SceneBuilder.Place(c, parent == null ? null : parent.transform, x, y, z);
-        return c.transform;
-    }
-
-    static MeshRenderer Rend(TextMesh text)
-    {
-        return text.GetComponent<MeshRenderer>();
     }
 }

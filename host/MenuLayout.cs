@@ -1,4 +1,5 @@
 using UnityEngine;
+using static SceneBuilder;
 
 /// <summary>
 /// The "mainmenu" scene: where MainMenu's panels, buttons and icons sit, on which layers, and the
@@ -367,21 +368,5 @@ public static class MenuLayout
         s.hidePosition = new Vector3(hideX, hideY, 0f);
         s.show = shown;
         s.transform.position = shown ? s.showPosition : s.hidePosition;
-    }
-
-    static T P<T>(T c, Component parent, float x, float y, float z = 0f) where T : Component
-    {
-        SceneBuilder.Place(c, parent == null ? null : parent.transform, x, y, z);
-        return c;
-    }
-
-    static MeshRenderer Rend(TextMesh text)
-    {
-        return text.GetComponent<MeshRenderer>();
-    }
-
-    static T Own<T>(Component c) where T : Component
-    {
-        return SceneBuilder.Own<T>(c);
     }
 }

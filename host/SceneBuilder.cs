@@ -36,6 +36,18 @@ public class SceneBuilder
         c.transform.localPosition = new Vector3(x, y, z);
     }
 
+    /// <summary>Places a component's object under a parent (or at the root) at a local position.</summary>
+    public static T P<T>(T c, Component parent, float x, float y, float z = 0f) where T : Component
+    {
+        Place(c, parent == null ? null : parent.transform, x, y, z);
+        return c;
+    }
+
+    public static MeshRenderer Rend(TextMesh text)
+    {
+        return text.GetComponent<MeshRenderer>();
+    }
+
     /// <summary>A named collider (a button, an icon, an area) on a layer, with a sprite to show it.</summary>
     public Transform Box(string name, Transform parent, float x, float y, int layer, float w = 1f, float h = 1f, float z = 0f)
     {
