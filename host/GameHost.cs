@@ -315,7 +315,7 @@ public class GameHost
             Vector3 s = ScreenPoint(go);
             TextMesh text = go.GetComponent<TextMesh>();
             MeshRenderer rend = go.GetComponent<MeshRenderer>();
-            if (text != null && rend != null && rend.enabled && !string.IsNullOrEmpty(text.text))
+            if (text != null && rend != null && rend.enabled && text.color.a > 0f && !string.IsNullOrEmpty(text.text))
             {
                 texts.Add((s, "  " + Label(go, live) + ": " + text.text.Replace("\n", "\\n")));
             }

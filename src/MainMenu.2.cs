@@ -451,7 +451,7 @@ public partial class MainMenu : Photon.MonoBehaviour {
         if (Input.GetKeyDown(KeyCode.Escape)) {
             
             //back from various menu states.
-            if (menuState == "partySelect" || menuState == "equip" || menuState == "upgrade" || menuState == "talents" || menuState == "shop") {
+            if (menuState == "partySelect" || menuState == "equip" || menuState == "enchant" || menuState == "talents" || menuState == "shop") {
                 // Leaving a sub-menu marks the player ready and sends the party to the other
                 // players. It then updates the local portraits so every client sees the same
                 // state.
@@ -536,6 +536,7 @@ public partial class MainMenu : Photon.MonoBehaviour {
                 // Backing out at tutorial step 103 rewinds the tutorial to step 100.
                 if (DB.tutorialProgress == 103) {
                     DB.tutorialProgress = 100;
+                    tutorialTimer = 0;
                 }
 
                 // The title level loads after a 1.1-second fade. Multiplayer is turned off and

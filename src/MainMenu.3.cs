@@ -67,7 +67,7 @@ public partial class MainMenu : Photon.MonoBehaviour{
 							}else{
 								// Progress 103 is set back to 100 before returning to the title,
 								// so that tutorial step replays instead of resuming partway.
-								if(DB.tutorialProgress == 103)DB.tutorialProgress = 100;
+								if(DB.tutorialProgress == 103){DB.tutorialProgress = 100;tutorialTimer = 0;}
 								fade = true;
 								// menuMode -1 stops further press handling while the fade and the
 								// 1.1 s level load timer run.

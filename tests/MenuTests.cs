@@ -11,7 +11,7 @@ public class MenuTests : IDisposable
 {
     const BindingFlags Any = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance;
     readonly string save = Path.Combine(Path.GetTempPath(), "menu-" + Guid.NewGuid().ToString("N"));
-    readonly GameHost host;
+    GameHost host;
 
     public MenuTests()
     {
@@ -161,6 +161,9 @@ public class MenuTests : IDisposable
         Do("tap upgradeButton", "wait 1");
         Assert.Equal(0, Hero(heroID.Mint).equipment[0].rank);
         Assert.Equal(0, DB.crystals);
+        // Escape goes back to the main menu, not out to the title
+        Assert.DoesNotContain("scene:", Do("key Escape", "wait 2"));
+        Assert.Equal("main", Get("menuState"));
     }
 
     [Fact]
@@ -275,6 +278,14 @@ public class MenuTests : IDisposable
         Assert.Equal(M.heroSlotPositions[2].position, finger.transform.position);
         TapAway();
         Assert.Equal(103, DB.tutorialProgress);
+        // leaving at step 103 saves 100, so the next start replays the step
+        Assert.Contains("scene: title", Do("tap buttonExit", "wait 2"));
+        Assert.Equal("100", File.ReadAllText(Path.Combine(save, "Slot0")).Split('|')[6]);
+        host = new GameHost(save, 1);
+        Do("wait 0.5");
+        Assert.Equal(DB.tutorialStrings[16], Dialog.text.text);
+        TapAway();
+        TapAway();
         Assert.Equal(Dialog.hidePosition, Dialog.transform.position, new Near());
         Do("tap heroslot1", "wait 0.5");
         Assert.Equal("main", Get("menuState"));
