@@ -309,8 +309,9 @@ public class BattleTests : IDisposable
         Assert.True(A("Cedric").health < A("Cedric").stats.maxHealth);
         host.Do("tap ground");
         host.Do("tap ground");
+        host.Do("wait 5");
+        Assert.Equal(19, DB.tutorialProgress);    // only Mint's heal fills Cedric
         host.Do("drag Mint Cedric");
-        Assert.Equal(19, DB.tutorialProgress);
         WaitFor(() => DB.tutorialProgress == 20, 20f);
         foreach (string step in new[] { "tap ground", "tap Mint", "tap ground", "tap Ability1", "wait 1", "tap ground", "tap ground" })
         {
