@@ -10,8 +10,8 @@ using UnityEngine.SceneManagement;
 
 /// <summary>
 /// The Unity player's part: creates the DATABASE object, loads the scenes the scripts ask for, runs
-/// frames at a fixed step and turns typed commands into touches, keys and on-screen keyboard input,
-/// then reports what the screen shows.
+/// frames at a fixed step and turns typed commands into touches (on the Windows player, the mouse), keys
+/// and on-screen keyboard input, then reports what the screen shows.
 /// </summary>
 public class GameHost
 {
@@ -21,12 +21,12 @@ public class GameHost
     Camera cam;
     int masks;
 
-    public GameHost(string saveDir, int seed)
+    public GameHost(string saveDir, int seed, RuntimePlatform platform = RuntimePlatform.Android)
     {
         Player.Reset();
         Directory.CreateDirectory(saveDir);
         Application.persistentDataPath = Path.GetFullPath(saveDir);
-        Application.platform = RuntimePlatform.Android;
+        Application.platform = platform;
         UnityEngine.Random.InitState(seed);
         Screen.SetResolution(1920, 1080, true);
         SceneManager.sceneLoader = Load;
@@ -106,6 +106,7 @@ public class GameHost
             "tap" when w.Length == 2 => Tap(w[1]),
             "drag" when w.Length == 3 => Drag(w[1], w[2]),
             "swipe" when w.Length == 5 => Swipe(w),
+            "rclick" when w.Length == 2 => RightClick(w[1]),
             "key" when w.Length == 2 => Key(w[1]),
             "type" => Type(command.Trim().Length > 4 ? command.Trim().Substring(5) : null),
             "wait" when w.Length == 2 && float.TryParse(w[1], NumberStyles.Float, CultureInfo.InvariantCulture, out float s) => Wait(s),
@@ -113,7 +114,7 @@ public class GameHost
             "resume" => Pause(false),
             "show" => Show(),
             "quit" => Quit(),
-            _ => "unknown command: " + command.Trim() + " (tap NAME, drag NAME NAME, swipe X1 Y1 X2 Y2, key KEY, type TEXT, wait SECONDS, pause, resume, show, quit)",
+            _ => "unknown command: " + command.Trim() + " (tap NAME, drag NAME NAME, swipe X1 Y1 X2 Y2, rclick NAME, key KEY, type TEXT, wait SECONDS, pause, resume, show, quit)",
         };
         if (error != null)
         {
@@ -226,19 +227,47 @@ public class GameHost
         return path;
     }
 
-    // One finger (id 0) as a phone reports it: held at each point for a frame, then lifted.
-    void Touch(List<Vector2> path)
+    // The right mouse button pressed and released over NAME.
+    string RightClick(string name)
     {
+        string error = Point(name, out Vector2 p);
+        if (error != null)
+        {
+            return error;
+        }
+        Touch(new List<Vector2> { p }, 1);
+        return null;
+    }
+
+    // One finger (id 0) as a phone reports it, or on the Windows player a mouse button: held at each
+    // point for a frame, then lifted.
+    void Touch(List<Vector2> path, int button = 0)
+    {
+        bool mouse = Application.platform == RuntimePlatform.WindowsPlayer;
         foreach (Vector2 p in path)
         {
             if (ended)
             {
                 break;
             }
-            Input.SetTouches(new Touch(0, p));
+            if (mouse)
+            {
+                Input.SetMouse(p, button, true);
+            }
+            else
+            {
+                Input.SetTouches(new Touch(0, p));
+            }
             Frames(1);
         }
-        Input.SetTouches();
+        if (mouse)
+        {
+            Input.SetMouse(Input.mousePosition, button, false);
+        }
+        else
+        {
+            Input.SetTouches();
+        }
         Frames(2);
     }
 

@@ -1,10 +1,11 @@
 using System;
 using System.Text;
+using UnityEngine;
 
 /// <summary>
-/// The start: `dotnet run --project host -- [--save DIR] [--seed N]`, then one command a line on
-/// standard input (tap NAME, drag NAME NAME, swipe X1 Y1 X2 Y2, key KEY, type TEXT, wait SECONDS,
-/// pause, resume, show, quit).
+/// The start: `dotnet run --project host -- [--save DIR] [--seed N] [--platform windows]`, then one
+/// command a line on standard input (tap NAME, drag NAME NAME, swipe X1 Y1 X2 Y2, rclick NAME, key KEY,
+/// type TEXT, wait SECONDS, pause, resume, show, quit).
 /// </summary>
 public static class Program
 {
@@ -12,6 +13,7 @@ public static class Program
     {
         string save = "save";
         int seed = 1;
+        RuntimePlatform platform = RuntimePlatform.Android;
         for (int i = 0; i + 1 < args.Length; i += 2)
         {
             if (args[i] == "--save")
@@ -22,14 +24,18 @@ public static class Program
             {
                 seed = n;
             }
+            else if (args[i] == "--platform" && args[i + 1] == "windows")
+            {
+                platform = RuntimePlatform.WindowsPlayer;
+            }
             else
             {
-                Console.Error.WriteLine("usage: Host [--save DIR] [--seed N]");
+                Console.Error.WriteLine("usage: Host [--save DIR] [--seed N] [--platform windows]");
                 return 2;
             }
         }
         Console.OutputEncoding = Encoding.UTF8;
-        GameHost host = new GameHost(save, seed);
+        GameHost host = new GameHost(save, seed, platform);
         Console.Write(host.Flush());
         string line;
         while (!host.ended && (line = Console.ReadLine()) != null)

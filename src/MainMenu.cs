@@ -511,7 +511,7 @@ public partial class MainMenu : Photon.MonoBehaviour
 		}
 		
 		int temp = 0;
-		if(Application.platform == RuntimePlatform.WindowsEditor || Application.platform == RuntimePlatform.OSXEditor)
+		if(Application.platform == RuntimePlatform.WindowsPlayer || Application.platform == RuntimePlatform.OSXEditor)
 		{
 			if(Input.GetMouseButton(0))
 			{

@@ -30,14 +30,14 @@ namespace UnityEngine
     public static class Input
     {
         static Touch[] touches = new Touch[0];
-        static bool mouseHeld, mouseDown;
+        static readonly bool[] mouseHeld = new bool[2], mouseDown = new bool[2];
         static readonly HashSet<string> keysPressed = new HashSet<string>(), keysDown = new HashSet<string>();
 
         public static Vector3 mousePosition { get; private set; }
         public static int touchCount => touches.Length;
         public static Touch GetTouch(int index) => touches[index];
-        public static bool GetMouseButton(int button) => button == 0 && mouseHeld;
-        public static bool GetMouseButtonDown(int button) => button == 0 && mouseDown;
+        public static bool GetMouseButton(int button) => mouseHeld[button];
+        public static bool GetMouseButtonDown(int button) => mouseDown[button];
         public static bool GetKeyDown(string name) => keysDown.Contains(name);
 
         public static bool GetKeyDown(KeyCode key)
@@ -53,11 +53,12 @@ namespace UnityEngine
             Input.touches = touches ?? new Touch[0];
         }
 
-        public static void SetMouse(Vector3 position, bool held)
+        // Button 0 is the left button, 1 the right.
+        public static void SetMouse(Vector3 position, int button, bool held)
         {
             mousePosition = position;
-            mouseDown |= held && !mouseHeld;
-            mouseHeld = held;
+            mouseDown[button] |= held && !mouseHeld[button];
+            mouseHeld[button] = held;
         }
 
         public static void PressKey(string name)
@@ -74,7 +75,7 @@ namespace UnityEngine
         internal static void EndFrame()
         {
             keysDown.Clear();
-            mouseDown = false;
+            Array.Clear(mouseDown);
         }
 
         internal static void Clear()
@@ -82,7 +83,7 @@ namespace UnityEngine
             EndFrame();
             keysPressed.Clear();
             touches = new Touch[0];
-            mouseHeld = false;
+            Array.Clear(mouseHeld);
             mousePosition = Vector3.zero;
         }
     }
@@ -111,7 +112,6 @@ namespace UnityEngine
     {
         OSXEditor = 0,
         WindowsPlayer = 2,
-        WindowsEditor = 7,
         IPhonePlayer = 8,
         Android = 11,
     }
