@@ -4,7 +4,6 @@ using UnityEngine;
 [System.Serializable]
 public class ActionData
 {
-    public string name;
     public int charges = 1;
     public int maxCharges = 1;
     public Vector2 cooldown;            // x = seconds until one charge comes back

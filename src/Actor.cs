@@ -3,7 +3,7 @@ using UnityEngine;
 // A hero, an enemy or a hero's minion on the battlefield.
 public class Actor : Photon.MonoBehaviour
 {
-    public const int STUN = 0, SHIELD = 1, HASTE = 2, SILENCE = 68, AURA_COUNT = 69;
+    public const int stun = 0, shield = 1, haste = 2, silence = 68, auraCount = 69;
 
     // WHO
     public heroID heroType = heroID.empty;
@@ -69,7 +69,7 @@ public class Actor : Photon.MonoBehaviour
     void Awake()
     {
         myTransform = transform;
-        auras = new Aura[AURA_COUNT];
+        auras = new Aura[auraCount];
         for (int i = 0; i < auras.Length; i++)
         {
             auras[i] = new Aura();
@@ -86,14 +86,14 @@ public class Actor : Photon.MonoBehaviour
         return brain;
     }
 
-    public bool onHeroSide
+    public bool onHeroSide()
     {
-        get { return isHero || isHeroMinion; }
+        return isHero || isHeroMinion;
     }
 
-    public bool alive
+    public bool alive()
     {
-        get { return this != null && inUse && health > 0f; }
+        return this != null && inUse && health > 0f;
     }
 
     // stats: MotherBrain's '|'-joined order; talents: '|'-joined talent flags, the last = core skills
@@ -153,7 +153,7 @@ public class Actor : Photon.MonoBehaviour
 
     public void targetCommand(Actor who)
     {
-        if (who == null || health <= 0f || (who.onHeroSide == onHeroSide ? !canTargetAllies : !canTargetEnemies))
+        if (who == null || health <= 0f || (who.onHeroSide() == onHeroSide() ? !canTargetAllies : !canTargetEnemies))
         {
             return;
         }
@@ -230,10 +230,10 @@ public class Actor : Photon.MonoBehaviour
 
         if (a.damage > 0f)
         {
-            Vector3 centre = myTarget != null && myTarget.onHeroSide != onHeroSide && myTarget.alive ? myTarget.myTransform.position : myTransform.position;
+            Vector3 centre = myTarget != null && myTarget.onHeroSide() != onHeroSide() && myTarget.alive() ? myTarget.myTransform.position : myTransform.position;
             if (a.radius <= 0f)
             {
-                if (myTarget != null && myTarget.alive && myTarget.onHeroSide != onHeroSide)
+                if (myTarget != null && myTarget.alive() && myTarget.onHeroSide() != onHeroSide())
                 {
                     hitWith(myTarget, a, power);
                 }
@@ -243,7 +243,7 @@ public class Actor : Photon.MonoBehaviour
                 for (int i = 0; i < brain.actorList.Length; i++)
                 {
                     Actor o = brain.actorList[i];
-                    if (o != null && o.alive && o.onHeroSide != onHeroSide && Vector3.Distance(o.myTransform.position, centre) <= a.radius)
+                    if (o != null && o.alive() && o.onHeroSide() != onHeroSide() && Vector3.Distance(o.myTransform.position, centre) <= a.radius)
                     {
                         hitWith(o, a, power);
                     }
@@ -255,7 +255,7 @@ public class Actor : Photon.MonoBehaviour
             float amount = power * a.heal * (1f + stats.bonusHealing);
             if (a.radius <= 0f)
             {
-                Actor who = myTarget != null && myTarget.alive && myTarget.onHeroSide == onHeroSide ? myTarget : this;
+                Actor who = myTarget != null && myTarget.alive() && myTarget.onHeroSide() == onHeroSide() ? myTarget : this;
                 who.receiveHeal(amount);
                 giveAura(who, a);
             }
@@ -264,7 +264,7 @@ public class Actor : Photon.MonoBehaviour
                 for (int i = 0; i < brain.actorList.Length; i++)
                 {
                     Actor o = brain.actorList[i];
-                    if (o != null && o.alive && o.onHeroSide == onHeroSide && Vector3.Distance(o.myTransform.position, myTransform.position) <= a.radius)
+                    if (o != null && o.alive() && o.onHeroSide() == onHeroSide() && Vector3.Distance(o.myTransform.position, myTransform.position) <= a.radius)
                     {
                         o.receiveHeal(amount);
                         giveAura(o, a);
@@ -344,7 +344,7 @@ public class Actor : Photon.MonoBehaviour
     // enemies with specials use them on their own (master only)
     void AISpecials()
     {
-        if (!PhotonNetwork.isMasterClient || auras[SILENCE].stacks > 0)
+        if (!PhotonNetwork.isMasterClient || auras[silence].stacks > 0)
         {
             return;
         }
@@ -377,7 +377,7 @@ public class Actor : Photon.MonoBehaviour
 
     public void takeDamage(float amount, Actor source, bool canDeflect)
     {
-        if (!alive || endingSequence)
+        if (!alive() || endingSequence)
         {
             return;
         }
@@ -392,7 +392,7 @@ public class Actor : Photon.MonoBehaviour
             return;
         }
         amount *= 100f / (100f + Mathf.Max(stats.armor, 0f));
-        if (auras[SHIELD].stacks > 0)
+        if (auras[shield].stacks > 0)
         {
             amount *= .5f;
         }
@@ -421,7 +421,7 @@ public class Actor : Photon.MonoBehaviour
 
     public void receiveHeal(float amount)
     {
-        if (alive)
+        if (alive())
         {
             health = Mathf.Min(health + amount, stats.maxHealth);
         }
@@ -517,13 +517,13 @@ public class Actor : Photon.MonoBehaviour
             }
             return;
         }
-        if (auras[STUN].stacks > 0)
+        if (auras[stun].stacks > 0)
         {
             return;
         }
 
-        if (myTarget != null && (!myTarget.alive || myTarget == this && !canTargetAllies
-            || !commanded && myTarget.onHeroSide == onHeroSide && myTarget.health >= myTarget.stats.maxHealth))
+        if (myTarget != null && (!myTarget.alive() || myTarget == this && !canTargetAllies
+            || !commanded && myTarget.onHeroSide() == onHeroSide() && myTarget.health >= myTarget.stats.maxHealth))
         {
             myTarget = null;
         }
@@ -561,13 +561,13 @@ public class Actor : Photon.MonoBehaviour
             }
             else
             {
-                if (myState != ActorState.attacking && myTarget.AI && myTarget.onHeroSide != onHeroSide
+                if (myState != ActorState.attacking && myTarget.AI && myTarget.onHeroSide() != onHeroSide()
                     && Vector3.Distance(myTransform.position, myTarget.myTransform.position) <= myTarget.reach(this))
                 {
                     myTarget.myTarget = this;   // closing in on an enemy draws it onto oneself
                 }
                 myState = ActorState.attacking;
-                float rate = 1f + stats.haste + .25f * auras[HASTE].stacks;
+                float rate = 1f + stats.haste + .25f * auras[haste].stacks;
                 attackTimer += dt * rate;
                 if (attackTimer >= attackTime && !brain.autoAttacksDisabled)
                 {
@@ -608,7 +608,7 @@ public class Actor : Photon.MonoBehaviour
 
     void attack(Actor who)
     {
-        if (who.onHeroSide == onHeroSide)
+        if (who.onHeroSide() == onHeroSide())
         {
             if (canTargetAllies)
             {
@@ -637,7 +637,7 @@ public class Actor : Photon.MonoBehaviour
         for (int i = 0; i < brain.actorList.Length && canTargetAllies; i++)
         {
             Actor o = brain.actorList[i];
-            if (o != null && o.alive && o.onHeroSide == onHeroSide && o.health / o.stats.maxHealth < best
+            if (o != null && o.alive() && o.onHeroSide() == onHeroSide() && o.health / o.stats.maxHealth < best
                 && Vector3.Distance(o.myTransform.position, myTransform.position) <= reach)
             {
                 best = o.health / o.stats.maxHealth;
@@ -645,10 +645,10 @@ public class Actor : Photon.MonoBehaviour
             }
         }
         best = AI ? float.MaxValue : reach;
-        for (int i = 0; i < brain.actorList.Length && canTargetEnemies && (myTarget == null || myTarget.onHeroSide != onHeroSide); i++)
+        for (int i = 0; i < brain.actorList.Length && canTargetEnemies && (myTarget == null || myTarget.onHeroSide() != onHeroSide()); i++)
         {
             Actor o = brain.actorList[i];
-            if (o != null && o.alive && o.onHeroSide != onHeroSide && Vector3.Distance(o.myTransform.position, myTransform.position) <= best)
+            if (o != null && o.alive() && o.onHeroSide() != onHeroSide() && Vector3.Distance(o.myTransform.position, myTransform.position) <= best)
             {
                 best = Vector3.Distance(o.myTransform.position, myTransform.position);
                 myTarget = o;

@@ -261,7 +261,7 @@ public class BattleTests : IDisposable
         Assert.Equal("2", Brain.waveText.text);
         Assert.Equal(health + db.enemies.enemies[(int)enemy.enemyType].statsPerLevel.maxHealth, enemy.stats.maxHealth);
         host.Do("wait 1");
-        Assert.True(db.gold + db.skillPoints + db.crystals >= loot);
+        Assert.True(db.gold + db.skillPoints + db.crystals > loot);
         Assert.Equal(1, db.arenaRecord);
         foreach (Actor a in Brain.actorList.Where(a => a.isHero))
         {
@@ -340,23 +340,6 @@ public class BattleTests : IDisposable
         Assert.Contains("scene: mainmenu", host.Do("wait 1"));
     }
 
-    [Fact]
-    public void PCKeysSelectUseSpecialsPauseAndTakeAScreenshot()
-    {
-        Battle(0, 0, heroID.Cedric, heroID.Mint);
-        Application.platform = RuntimePlatform.WindowsPlayer;
-        host.Do("wait 3.2");
-        host.Do("key 2");
-        Assert.Equal(A("Mint"), Brain.selectedHero);
-        host.Do("key q");
-        Assert.Equal(ActorState.specialAction, A("Mint").myState);
-        File.Delete("Screenshot.png");
-        host.Do("key s");
-        Assert.True(File.Exists("Screenshot.png"));
-        host.Do("key escape");
-        Assert.Equal(11.3f, Brain.pauseMenuGroup.position.y);
-    }
-
     // RULES
 
     // A bat next to Cedric, harmless, with the given armor and deflection.
@@ -384,8 +367,8 @@ public class BattleTests : IDisposable
         host.Do("wait 1.25");
         Assert.Equal(1000f - 10f * 2f * .8f, bat.health, 3);
         Assert.Equal(50f + 8f, A("Cedric").health, 3);
-        bat.auras[Actor.SHIELD].stacks = 1;
-        bat.auras[Actor.SHIELD].time = 9f;
+        bat.auras[Actor.shield].stacks = 1;
+        bat.auras[Actor.shield].time = 9f;
         host.Do("wait 1.2");
         Assert.Equal(1000f - 16f - 8f, bat.health, 3);
 

@@ -14,7 +14,7 @@ public class DatabaseTests : IDisposable
         Player.Reset();
         Application.persistentDataPath = saveDir;
         UnityEngine.Random.InitState(seed);
-        GameObject go = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("DATABASE"));
+        GameObject go = (GameObject)UnityEngine.Object.Instantiate(Resources.Load<GameObject>("DATABASE"));
         return go.GetComponent<Database>();
     }
 

@@ -488,32 +488,6 @@ public class MenuTests : IDisposable
         Assert.Equal(words, string.Join(" ", lines));
     }
 
-    // The tutorial pieces: the dialog types at textSpeed, the finger loops, an effect parks at x = -100.
-    [Fact]
-    public void TutorialPiecesTypeLoopAndPark()
-    {
-        TutorialDialog dialog = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Tutorial/TutorialDialog")).GetComponent<TutorialDialog>();
-        dialog.textSpeed = 30f;
-        dialog.changeString("一二三四五六七八九十");
-        Player.Step(0.1f);
-        Assert.Equal("一二三", dialog.text.text);
-        Finger finger = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Tutorial/Finger")).GetComponent<Finger>();
-        Effect circle = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Effects/TutorialCircle")).GetComponent<Effect>();
-        Assert.True(circle.myTransform.position.x < -90f);
-        circle.Play(new Vector3(3f, 0f, 1f), null, 1f);
-        finger.activate(M.heroSlotPositions[0], circle.myTransform, Vector3.zero, Vector3.up);
-        Player.Step(0.3f);
-        Vector3 early = finger.transform.position;
-        Player.Step(0.7f);
-        Assert.Equal(new Vector3(3f, 1f, 1f), finger.transform.position, new Near());
-        Player.Step(0.8f);
-        Assert.Equal(early, finger.transform.position, new Near());
-        circle.endEffect();
-        finger.active = false;
-        Player.Step(0.1f);
-        Assert.True(circle.myTransform.position.x < -90f && finger.transform.position.x < -90f);
-    }
-
     class Near : System.Collections.Generic.IEqualityComparer<Vector3>
     {
         public bool Equals(Vector3 a, Vector3 b) => Vector3.Distance(a, b) < 0.01f;

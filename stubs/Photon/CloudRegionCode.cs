@@ -6,13 +6,5 @@ public enum CloudRegionCode
     us = 1,
     asia = 2,
     jp = 3,
-    none = 4,
-    au = 5,
-    usw = 6,
-    sa = 7,
-    cae = 8,
-    kr = 9,
-    @in = 10,
-    ru = 11,
-    rue = 12
+    none = 4
 }

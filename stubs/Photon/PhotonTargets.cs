@@ -3,8 +3,5 @@
 public enum PhotonTargets
 {
     All,
-    Others,
-    MasterClient,
-    AllBuffered,
-    OthersBuffered
+    Others
 }

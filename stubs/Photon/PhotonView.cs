@@ -26,9 +26,8 @@ public class PhotonView : UnityEngine.MonoBehaviour
         viewID = PhotonNetwork.AllocateViewID(viewID);
     }
 
-    // Sends the RPC to the target's players. Only this process's player is ever in a room, so All, AllBuffered
-    // and MasterClient (when this player is master) run it here at once, as PUN runs its own share locally;
-    // Others and OthersBuffered reach nobody.
+    // Sends the RPC to the target's players. Only this process's player is ever in a room, so All runs it
+    // here at once, as PUN runs its own share locally; Others reaches nobody.
     public void RPC(string methodName, PhotonTargets target, params object[] parameters)
     {
         if (!PhotonNetwork.connected || PhotonNetwork.room == null)
@@ -36,9 +35,7 @@ public class PhotonView : UnityEngine.MonoBehaviour
             PhotonNetwork.Warn("RPC \"" + methodName + "\" not sent: RPCs can only be sent in rooms.");
             return;
         }
-        bool local = target == PhotonTargets.All || target == PhotonTargets.AllBuffered
-            || (target == PhotonTargets.MasterClient && PhotonNetwork.isMasterClient);
-        if (local)
+        if (target == PhotonTargets.All)
         {
             ExecuteRpc(methodName, parameters ?? new object[0]);
         }

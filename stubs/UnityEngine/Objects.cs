@@ -41,7 +41,6 @@ namespace UnityEngine
         public override string ToString() => name + " (" + GetType().FullName + ")";
 
         public static Object Instantiate(Object original) => Cloner.Clone(original, null, null);
-        public static T Instantiate<T>(T original) where T : Object => (T)Cloner.Clone(original, null, null);
         public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) => Cloner.Clone(original, position, rotation);
 
         public static void Destroy(Object obj)

@@ -9,10 +9,7 @@ namespace UnityEngine
 {
     public enum KeyCode
     {
-        None = 0,
         Escape = 27,
-        Alpha0 = 48, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
-        A = 97, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
     }
 
     public struct Touch
@@ -40,12 +37,7 @@ namespace UnityEngine
         public static bool GetMouseButtonDown(int button) => mouseDown[button];
         public static bool GetKeyDown(string name) => keysDown.Contains(name);
 
-        public static bool GetKeyDown(KeyCode key)
-        {
-            int k = (int)key;
-            string name = key == KeyCode.Escape ? "escape" : k >= 48 && k <= 57 || k >= 97 && k <= 122 ? ((char)k).ToString() : key.ToString().ToLowerInvariant();
-            return GetKeyDown(name);
-        }
+        public static bool GetKeyDown(KeyCode key) => GetKeyDown(key.ToString().ToLowerInvariant());
 
         // Host side.
         public static void SetTouches(params Touch[] touches)
@@ -102,7 +94,6 @@ namespace UnityEngine
 
     public static class Time
     {
-        public static float time { get; internal set; }
         public static float deltaTime { get; internal set; }
         public static float unscaledDeltaTime { get; internal set; }
         public static float timeScale { get; set; } = 1f;

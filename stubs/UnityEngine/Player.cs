@@ -23,7 +23,6 @@ namespace UnityEngine
         {
             Time.unscaledDeltaTime = dt;
             Time.deltaTime = dt * Time.timeScale;
-            Time.time += Time.deltaTime;
             Input.BeginFrame();
             MonoBehaviour[] snapshot = behaviours.ToArray();
             foreach (MonoBehaviour b in snapshot)
@@ -115,7 +114,6 @@ namespace UnityEngine
             behaviours.Clear();
             pendingDestroy.Clear();
             Input.Clear();
-            Time.time = 0f;
             Time.deltaTime = 0f;
             Time.unscaledDeltaTime = 0f;
             Time.timeScale = 1f;

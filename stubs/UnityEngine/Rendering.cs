@@ -37,11 +37,7 @@ namespace UnityEngine
 
         public bool enabled { get; set; } = true;
 
-        public Material material
-        {
-            get => ownMaterial ??= new Material { objectName = name + " (Instance)" };
-            set => ownMaterial = value;
-        }
+        public Material material => ownMaterial ??= new Material { objectName = name + " (Instance)" };
 
         public virtual Bounds bounds => Box(transform, Vector3.zero, Vector3.one);
 
@@ -113,7 +109,6 @@ namespace UnityEngine
         public float pitch { get; set; } = 1f;
         public bool loop { get; set; }
         public AudioClip clip { get; set; }
-        public bool isPlaying { get; private set; }
 
         public float time
         {
@@ -123,13 +118,11 @@ namespace UnityEngine
 
         public void Play()
         {
-            isPlaying = clip != null;
             playTime = 0f;
         }
 
         public void Stop()
         {
-            isPlaying = false;
             playTime = 0f;
         }
 
@@ -140,11 +133,8 @@ namespace UnityEngine
 
     public sealed class ParticleSystem : Component
     {
-        public bool isPlaying { get; private set; }
-
         public void Play()
         {
-            isPlaying = true;
         }
     }
 
