@@ -392,9 +392,7 @@ public partial class MainMenu : Photon.MonoBehaviour {
                     if (closestPin.boss) {
                         rewardPlaqueText.text = DB.zones.zones[closestPin.zone].bossName;
                         rewardPlaqueTextTop.text = "Boss";
-                    }
-                    
-                    if (closestPin.arena) {
+                    } else if (closestPin.arena) {
                         levelPlaqueText.text = "阿里纳";
                         levelPlaqueEdge.position = new Vector3(levelPlaqueTextBounds.bounds.max.x+0.11f, levelPlaqueEdge.position.y, levelPlaqueEdge.position.z);
                         rewardPlaqueTextTop.text = "生存模式";

@@ -897,6 +897,7 @@ public partial class MainMenu : Photon.MonoBehaviour{
 								}
 								DB.inventory[destinationInv].id = newid;
 								DB.inventory[destinationInv].rank = 0;
+								DB.inventory[destinationInv].returnPrice = -1;
 								DB.gold -= DB.items.legendaryGoldPrice;
 								DB.crystals -= DB.items.legendaryCrystalPrice;
 								DB.skillPoints -= DB.items.legendarySkillPrice;

@@ -593,7 +593,7 @@ public partial class MainMenu : Photon.MonoBehaviour {
 				} else if ((DB.merchant [i].rank == 4 && DB.items.items [(int)DB.merchant [i].id].itemType != ItemType.trinket) || ((DB.merchant [i].rank >= 7 && DB.merchant [i].rank <= 8) && DB.items.items [(int)DB.merchant [i].id].itemType == ItemType.trinket)) {
 					merchantBorders [i].enabled = true;
 					merchantBorders [i].color = new Color (0.746f, 0.48f, 0f);
-				} else if ((DB.merchant [i].rank == 5 && DB.items.items [(int)DB.merchant [i].id].itemType != ItemType.trinket) || ((DB.merchant [i].rank >= 9) && DB.items.items [(int)DB.merchant [i].id].itemType == ItemType.trinket)) {
+				} else if ((DB.merchant [i].rank >= 5 && DB.items.items [(int)DB.merchant [i].id].itemType != ItemType.trinket) || ((DB.merchant [i].rank >= 9) && DB.items.items [(int)DB.merchant [i].id].itemType == ItemType.trinket)) {
 					merchantBorders [i].enabled = true;
 					merchantBorders [i].color = new Color (0.886f, 0.05f, 0.05f);
 				}

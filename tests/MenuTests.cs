@@ -124,22 +124,22 @@ public class MenuTests : IDisposable
         Do("drag merchantIcons#" + (k + 1) + " inventoryIcons", "wait 1");
         Assert.Equal(bought, DB.inventory[0].id);
         Assert.Equal(1000 - price, DB.gold);
+        // an item bought this visit sells back for what it cost; any other for its resale value
+        Do("drag inventoryIcons merchant", "wait 1");
+        Assert.Equal(itemID.empty, DB.inventory[0].id);
+        Assert.Equal(1000, DB.gold);
 
         DB.gold = DB.items.legendaryGoldPrice;
         DB.crystals = DB.items.legendaryCrystalPrice + 1;
         DB.skillPoints = DB.items.legendarySkillPrice;
-        Do("drag merchantIcons#" + (box + 1) + " inventoryIcons#2", "wait 1");
-        Assert.Equal(DB.items.items[(int)itemID.orb7].tier, DB.items.items[(int)DB.inventory[1].id].tier);
+        Do("drag merchantIcons#" + (box + 1) + " inventoryIcons", "wait 1");
+        Assert.Equal(DB.items.items[(int)itemID.orb7].tier, DB.items.items[(int)DB.inventory[0].id].tier);
         Assert.Equal(new[] { 0, 1, 0 }, new[] { DB.gold, DB.crystals, DB.skillPoints });
-
-        // an item bought this visit sells back for what it cost; any other for its resale value
-        Do("drag inventoryIcons merchant", "wait 1");
-        Assert.Equal(itemID.empty, DB.inventory[0].id);
-        Assert.Equal(price, DB.gold);
-        itemID legendary = DB.inventory[1].id;
+        // the legendary item takes no price from the item sold out of its slot
+        itemID legendary = DB.inventory[0].id;
         int sale = (int)Call("calculatePrice", (int)legendary, 0, true);
-        Do("drag inventoryIcons#2 merchant", "wait 1");
-        Assert.Equal(price + sale, DB.gold);
+        Do("drag inventoryIcons merchant", "wait 1");
+        Assert.Equal(sale, DB.gold);
         Assert.Contains(DB.merchant, i => i.id == bought && i.returnPrice == -1);
         Assert.Contains(DB.merchant, i => i.id == legendary && i.returnPrice == sale);
     }
