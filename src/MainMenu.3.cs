@@ -139,8 +139,8 @@ public partial class MainMenu : Photon.MonoBehaviour{
 							updatePortraits (0, (int)DB.activeParty[0], (int)DB.activeParty[1], (int)DB.activeParty[2], (int)DB.activeParty[3], DB.playerName, DB.level, PhotonNetwork.isMasterClient, ready);
 							menuState = "equip";
 							selectHero(0);
-							// deadenInput blocks the release branches for half a second, so the
-							// same touch that opened a screen cannot also select an item on it.
+							// deadenInput blocks release taps for half a second, so the same
+							// touch that opened a screen cannot also select an item on it.
 							deadenInput = 0.5f;
 							updateDescription(999, 0, -1);
 							mainButtonFlashers[1].color = new Color(1f, 1f, 1f, 1f);
@@ -680,7 +680,7 @@ public partial class MainMenu : Photon.MonoBehaviour{
 				}
 			}
 		}
-		else if(deadenInput <= 0f && menuState != "main" && menuState != "partySelect" && TouchCount == 0 && previousFrameTouchCount != 0){// drop the touch
+		else if((deadenInput <= 0f || dragMode) && menuState != "main" && menuState != "partySelect" && TouchCount == 0 && previousFrameTouchCount != 0){// drop the touch
 			if(!dragMode){//tap:
 				ray = cameraLens.ScreenPointToRay (TouchPosition);
 				// A tap with no drag selects something. The ray is rebuilt here because the

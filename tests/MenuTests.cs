@@ -106,6 +106,18 @@ public class MenuTests : IDisposable
         Assert.Equal("Weapons/sword2", M.heroSprites[(int)heroID.Cedric].GetComponent<SpriteGroup>().sprites[1].sprite.name);
         string armor = Mathf.Round(DB.compileStats(heroID.Cedric).armor).ToString();
         Assert.Contains(M.statSlots, s => s.whichStat == 1 && s.myText.text == armor);
+        // a quick drag in the half second after a tab's tap still drops the item it lifted
+        Do("tap shopbutton");
+        from = M.cameraLens.WorldToScreenPoint(M.inventoryIcons[0].transform.position);
+        to = M.cameraLens.WorldToScreenPoint(M.inventoryIcons[3].transform.position);
+        for (int i = 0; i <= 4; i++)
+        {
+            Input.SetTouches(new Touch(0, from + (to - from) * (i / 4f)));
+            Player.Step(GameHost.frameTime);
+        }
+        Input.SetTouches();
+        Do("wait 1");
+        Assert.Equal(itemID.sword1, DB.inventory[3].id);
     }
 
     [Fact]
