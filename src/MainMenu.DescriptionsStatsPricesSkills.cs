@@ -1,4 +1,10 @@
-using UnityEngine;using System.Collections;using System.Collections.Generic;using System.IO;using System;public partial class MainMenu : Photon.MonoBehaviour {
+using UnityEngine;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System;
+
+public partial class MainMenu : Photon.MonoBehaviour {
 	void updateHeroDescription(int theHero){
 		//turn off all the icons
 		for (int i = 0; i < descriptionIcons.Length; i++){
