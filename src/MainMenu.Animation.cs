@@ -399,7 +399,7 @@ public partial class MainMenu : Photon.MonoBehaviour {
                         rewardPlaqueText.text = "记录: 波数 " + DB.arenaRecord.ToString();
                     } else {
                         rewardPlaqueTextTop.text = "奖励";
-                        if (DB.zones.zones[closestPin.zone].generatedQuests[closestPin.quest].reward == 0) {
+                        if (DB.zones.zones[closestPin.zone].generatedQuests[closestPin.quest].reward == questReward.gold) {
                             rewardPlaqueText.text = DB.zones.zones[closestPin.zone].generatedQuests[closestPin.quest].rewardAmount.ToString() + " 金币";
                         } else if (DB.zones.zones[closestPin.zone].generatedQuests[closestPin.quest].reward == questReward.crystals) {
                             if (DB.zones.zones[closestPin.zone].generatedQuests[closestPin.quest].rewardAmount == 1) {
@@ -469,7 +469,7 @@ public partial class MainMenu : Photon.MonoBehaviour {
                 }
                 
                 itemSelectGlow.position = new Vector3(-100, 0, 0);
-                updateDescription(999,0,-1);
+                updateDescription((int)itemID.empty, 0, -1);
                 selectHero(-1);
                 
                 menuState = "main";

@@ -102,7 +102,7 @@ public partial class MainMenu : Photon.MonoBehaviour{
 								tutorialDialog.changeString(DB.tutorialStrings[20]);tutorialDialog.show = true; menuMode = -1; DB.tutorialProgress = 107; tutorialFinger.activate(UISliders[2].myTransform, UISliders[2].myTransform, Vector3.zero, Vector3.zero);squelchTutorialInput = true;//tutorial dialog
 							}
 							itemSelectGlow.position = new Vector3(-100f, 0f, 0f);
-							updateDescription(999, 0, -1);
+							updateDescription((int)itemID.empty, 0, -1);
 							selectHero(-1);
 							menuState = "main";
 							PlaySound(0);
@@ -142,7 +142,7 @@ public partial class MainMenu : Photon.MonoBehaviour{
 							// deadenInput blocks release taps for half a second, so the same
 							// touch that opened a screen cannot also select an item on it.
 							deadenInput = 0.5f;
-							updateDescription(999, 0, -1);
+							updateDescription((int)itemID.empty, 0, -1);
 							mainButtonFlashers[1].color = new Color(1f, 1f, 1f, 1f);
 							subMenuLights[0].enabled = true;
 							subMenuLights[1].enabled = false;
@@ -186,7 +186,7 @@ public partial class MainMenu : Photon.MonoBehaviour{
 							subMenuLights[3].enabled = false;
 							PlaySound(0);
 							itemSelectGlow.position = new Vector3(-100f, 0f, 0f);
-							updateDescription(999, 0, -1);
+							updateDescription((int)itemID.empty, 0, -1);
 							UISliders[4].show = true;
 							UISliders[5].show = true;
 							UISliders[6].show = true;
@@ -213,7 +213,7 @@ public partial class MainMenu : Photon.MonoBehaviour{
 							menuState = "talents";
 							PlaySound(0);
 							itemSelectGlow.position = new Vector3(-100f, 0f, 0f);
-							updateDescription(999, 0, -1);
+							updateDescription((int)itemID.empty, 0, -1);
 							subMenuLights[0].enabled = false;
 							subMenuLights[1].enabled = true;
 							subMenuLights[2].enabled = false;
@@ -248,7 +248,7 @@ public partial class MainMenu : Photon.MonoBehaviour{
 							subMenuLights[3].enabled = false;
 							updateInventory();
 							itemSelectGlow.position = new Vector3(-100f, 0f, 0f);
-							updateDescription(999, 0, -1);
+							updateDescription((int)itemID.empty, 0, -1);
 							UISliders[5].show = false;
 							UISliders[6].show = false;
 							UISliders[13].show = false;
@@ -271,7 +271,7 @@ public partial class MainMenu : Photon.MonoBehaviour{
 							menuState = "enchant";
 							PlaySound(0);
 							itemSelectGlow.position = new Vector3(-100f, 0f, 0f);
-							updateDescription(999, 0, -1);
+							updateDescription((int)itemID.empty, 0, -1);
 							subMenuLights[0].enabled = false;
 							subMenuLights[1].enabled = false;
 							subMenuLights[2].enabled = false;
@@ -443,7 +443,7 @@ public partial class MainMenu : Photon.MonoBehaviour{
 						draggingParty = 1;
 						// Starting a party swipe hides the fill, remove and hire buttons so they
 						// cannot act on a hero that is sliding away.
-						updateDescription(999,0,-1);
+						updateDescription((int)itemID.empty, 0, -1);
 						UISliders[23].show = false;
 						UISliders[24].show = false;
 						UISliders[25].show = false;
@@ -820,7 +820,7 @@ public partial class MainMenu : Photon.MonoBehaviour{
 					}
 					PlaySound(3);
 					DB.gold += returnValue;
-					updateDescription(999, 0, -1);
+					updateDescription((int)itemID.empty, 0, -1);
 				}else if(Physics.Raycast (ray, out hit, 10f, itemMask)){//if(hit item)
 					selectedGearSlot = -1;
 					selectedBagSlot = -1;

@@ -26,7 +26,7 @@ public partial class MainMenu : Photon.MonoBehaviour
 		}
 
 		// 999 is the empty item value. The same value marks an empty equipment slot below.
-		if (theItemID == 999) {
+		if (theItemID == (int)itemID.empty) {
 			selectedGearSlot = -1;
 			selectedBagSlot = -1;
 
@@ -89,7 +89,7 @@ public partial class MainMenu : Photon.MonoBehaviour
 					
 					// Only this item ID also shows the skill point and crystal prices, each
 					// turning red when short.
-					if (theItemID == 140) {
+					if (theItemID == (int)itemID.legendaryBox) {
 						legendaryPriceDisplay.show = true;
 						legendaryPriceText[0].text = DB.items.legendarySkillPrice.ToString();
 						legendaryPriceText[1].text = DB.items.legendaryCrystalPrice.ToString();
@@ -219,7 +219,7 @@ public partial class MainMenu : Photon.MonoBehaviour
 								// If the matching slot holds nothing, the item counts as a pure
 								// upgrade. The down flag is cleared here, but a later slot can set
 								// it again.
-								if (htheq == 999) {
+								if (htheq == (int)itemID.empty) {
 									yesConA = true;
 									yesConB = false;
 								}

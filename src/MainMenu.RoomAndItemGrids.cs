@@ -187,25 +187,25 @@ public partial class MainMenu : Photon.MonoBehaviour {
 	/// </summary>
 	private void updatePortraits(int whichSlot, int portrait1, int portrait2, int portrait3, int portrait4, string playerName, int level, bool areWeMaster, bool readyState) {
 		
-		if (portrait1 != 999) {
+		if (portrait1 != (int)heroID.empty) {
 			partyDisplays [whichSlot].portraits [0].enabled = true;
 			partyDisplays [whichSlot].portraits [0].sprite = portraits [portrait1];
 		} else {
 			partyDisplays [whichSlot].portraits [0].enabled = false;
 		}		
-		if (portrait2 != 999) {
+		if (portrait2 != (int)heroID.empty) {
 			partyDisplays [whichSlot].portraits [1].enabled = true;
 			partyDisplays [whichSlot].portraits [1].sprite = portraits [portrait2];
 		} else {
 			partyDisplays [whichSlot].portraits [1].enabled = false;
 		}		
-		if (portrait3 != 999) {
+		if (portrait3 != (int)heroID.empty) {
 			partyDisplays [whichSlot].portraits [2].enabled = true;
 			partyDisplays [whichSlot].portraits [2].sprite = portraits [portrait3];
 		} else {
 			partyDisplays [whichSlot].portraits [2].enabled = false;
 		}		
-		if (portrait4 != 999) {
+		if (portrait4 != (int)heroID.empty) {
 			partyDisplays [whichSlot].portraits [3].enabled = true;
 			partyDisplays [whichSlot].portraits [3].sprite = portraits [portrait4];
 		} else {
@@ -252,7 +252,7 @@ public partial class MainMenu : Photon.MonoBehaviour {
 					chaserLightsRend [0].enabled = true;
 					chaserLights.localScale = new Vector3 (0.31f, 0.31f, 0.31f);
 					chaserLights.position = heroSlotPositions [whichSlot].position + new Vector3 (0, 0, -0.2f);
-					updateDescription (999, 0, -1);
+					updateDescription ((int)itemID.empty, 0, -1);
 					
 					if (DB.activeParty [whichSlot] != heroID.empty) {
 						
@@ -307,7 +307,7 @@ public partial class MainMenu : Photon.MonoBehaviour {
 					if (statWasSelected || menuState == "talents" || menuState == "enchant") { 
 						
 						itemSelectGlow.position = new Vector3 (-100, 0, 0);
-						updateDescription (999, 0, -1);
+						updateDescription ((int)itemID.empty, 0, -1);
 						selectedActive = -1;
 						selectedPassive = -1;
 						

@@ -23,7 +23,7 @@ public partial class MainMenu : Photon.MonoBehaviour
 
         selectedPassive = -1;
         itemSelectGlow.position = new Vector3(-100, 0, 0);
-        updateDescription(999, 0, -1); // we make it emptyskill to hide skill description
+        updateDescription((int)itemID.empty, 0, -1); // clears the description panel
 
         descriptionTitle.text = "天赋已学习!";
         learnTalentFlash.color = new Color(1, 1, 1, 1);
@@ -46,7 +46,7 @@ public partial class MainMenu : Photon.MonoBehaviour
 
         selectedPassive = -1;
         itemSelectGlow.position = new Vector3(-100, 0, 0);
-        updateDescription(999, 0, -1); // we make it emptyskill to hide skill description
+        updateDescription((int)itemID.empty, 0, -1); // clears the description panel
 
         descriptionTitle.text = "天赋已遗忘";
         descriptionBody.text = string.Empty;

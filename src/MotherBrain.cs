@@ -345,12 +345,12 @@ public class MotherBrain : Photon.MonoBehaviour
                         // GET PREFAB PATH
                         tempPrefab = heroLink.myMinions[m].minionPrefab;
                         float newHealth = heroLink.myMinions[m].healthRatio;
-                        if (heroLink.heroType == heroID.Cyrus && DB.heroes.heroes[11].talents[1].active)
+                        if (heroLink.heroType == heroID.Cyrus && DB.heroes.heroes[(int)heroID.Cyrus].talents[1].active)
                         {
                             newHealth *= 1.75f;
                         }
                         float newPower = heroLink.myMinions[m].powerRatio;
-                        if (heroLink.heroType == heroID.Cyrus && DB.heroes.heroes[11].talents[2].active)
+                        if (heroLink.heroType == heroID.Cyrus && DB.heroes.heroes[(int)heroID.Cyrus].talents[2].active)
                         {
                             newPower *= 1.25f;
                         }
@@ -1556,14 +1556,14 @@ public class MotherBrain : Photon.MonoBehaviour
         victoryXP = XP;
         victoryBaseGold = baseGold;
 
-        if (victoryRewardType == 1)
+        if (victoryRewardType == (int)questReward.item)
         {
             itemInstance rewardItem;
             rewardItem = DB.generateItem(theQuestLevel, false, true, 30, 50);
             victoryRewardAmount = (int)rewardItem.id;
             victoryEnchant = rewardItem.rank;
         }
-        else if (victoryRewardType == 5)
+        else if (victoryRewardType == (int)questReward.bossReward)
         {
             itemInstance rewardItem;
             rewardItem = DB.generateItem(theQuestLevel, true, true, 40, 55);
@@ -1727,7 +1727,7 @@ public class MotherBrain : Photon.MonoBehaviour
             }
             float tempNum = victoryXP;
             tempNum *= tempAd;
-            if (victoryRewardType == 5)
+            if (victoryRewardType == (int)questReward.bossReward)
             {
                 tempNum *= 2.5f;
             }
@@ -1813,7 +1813,7 @@ public class MotherBrain : Photon.MonoBehaviour
         {
             victoryStep += 1;
 
-            if (victoryRewardType != 4)
+            if (victoryRewardType != (int)questReward.xp)
             {
                 hideXPBar = true;
             }
@@ -1864,7 +1864,7 @@ public class MotherBrain : Photon.MonoBehaviour
                 itemBorder.color = new Color(itemBorder.color.r, itemBorder.color.g, itemBorder.color.b, itemText[0].color.a);
                 itemBackground.color = new Color(itemBackground.color.r, itemBackground.color.g, itemBackground.color.b, itemText[1].color.a);
 
-                if (victoryRewardType == 0)
+                if (victoryRewardType == (int)questReward.gold)
                 {
                     currencyGainGroup.position = new Vector3(0f, 2.5f, 1.43f);
                     currencyGainIcon[0].sprite = currencyIcons[0];
@@ -1896,7 +1896,7 @@ public class MotherBrain : Photon.MonoBehaviour
                     currencyTextCentering.position = new Vector3(-offset, currencyTextCentering.position.y, currencyTextCentering.position.z);
                     currencyGainGroup.localScale = new Vector3(1.3f, 1.3f, 1.3f);
                 }
-                else if (victoryRewardType == 1 || victoryRewardType == 5)
+                else if (victoryRewardType == (int)questReward.item || victoryRewardType == (int)questReward.bossReward)
                 {
                     itemGainGroup.position = new Vector3(0f, 2.5f, 1.43f);
                     itemGainGroup.localScale = new Vector3(1.3f, 1.3f, 1.3f);
@@ -1944,7 +1944,7 @@ public class MotherBrain : Photon.MonoBehaviour
                         }
                     }
                 }
-                else if (victoryRewardType == 2)
+                else if (victoryRewardType == (int)questReward.skillpoints)
                 {
                     currencyGainGroup.position = new Vector3(0f, 2.5f, 1.43f);
                     currencyGainIcon[0].sprite = currencyIcons[1];
@@ -1974,7 +1974,7 @@ public class MotherBrain : Photon.MonoBehaviour
                     currencyTextCentering.position = new Vector3(-offset, currencyTextCentering.position.y, currencyTextCentering.position.z);
                     currencyGainGroup.localScale = new Vector3(1.3f, 1.3f, 1.3f);
                 }
-                else if (victoryRewardType == 3)
+                else if (victoryRewardType == (int)questReward.crystals)
                 {
                     currencyGainGroup.position = new Vector3(0f, 2.5f, 1.43f);
                     currencyGainIcon[0].sprite = currencyIcons[2];
@@ -2004,7 +2004,7 @@ public class MotherBrain : Photon.MonoBehaviour
                     currencyTextCentering.position = new Vector3(-offset, currencyTextCentering.position.y, currencyTextCentering.position.z);
                     currencyGainGroup.localScale = new Vector3(1.3f, 1.3f, 1.3f);
                 }
-                else if (victoryRewardType == 4)
+                else if (victoryRewardType == (int)questReward.xp)
                 {
                     float tempAd = 1f;
                     for (int i = 0; i < 4; i++)
@@ -3265,7 +3265,7 @@ public class MotherBrain : Photon.MonoBehaviour
         if (selectedHero.coreSkillsAvailable > whichSpecial)
         {
             if (selectedHero.actionList.actionList[selectedHero.specials[whichSpecial]].charges == 0
-                || selectedHero.auras[68].stacks > 0
+                || selectedHero.auras[Actor.silence].stacks > 0
                 || selectedHero.myState == ActorState.specialAction
                 || (selectedHero.actionList.actionList[selectedHero.specials[whichSpecial]].requiresTarget
                     && selectedHero.myTarget == null)
@@ -3330,7 +3330,7 @@ public class MotherBrain : Photon.MonoBehaviour
             {
                 if (actorList[i].actionList.actionList[actorList[i].specials[actorList[i].queuedSpecial]].charges > 0)
                 {
-                    if (actorList[i].auras[68].stacks > 0
+                    if (actorList[i].auras[Actor.silence].stacks > 0
                         || actorList[i].myState == ActorState.specialAction
                         || (actorList[i].actionList.actionList[actorList[i].specials[actorList[i].queuedSpecial]].requiresTarget
                             && actorList[i].myTarget == null)
@@ -3412,7 +3412,7 @@ public class MotherBrain : Photon.MonoBehaviour
             itemBackground.color = new Color(itemBackground.color.r, itemBackground.color.g, itemBackground.color.b, itemText[1].color.a);
 
             int rewardChoice = UnityEngine.Random.Range(0, 4);
-            while (rewardChoice == 1)
+            while (rewardChoice == (int)questReward.item)
             {
                 rewardChoice = UnityEngine.Random.Range(0, 4);
             }
@@ -3433,12 +3433,12 @@ public class MotherBrain : Photon.MonoBehaviour
             amountReward = Mathf.RoundToInt(amountReward);
 
             //reward XP
-            float amountXP = DB.zones.rewards[4].rewardBase;
+            float amountXP = DB.zones.rewards[(int)questReward.xp].rewardBase;
             for (int i = 1; i < arenaMobLevel - 1; i++)
             {
-                if (i <= 30) { amountXP += DB.zones.rewards[4].flatBonusPerLevel; amountXP *= DB.zones.rewards[4].multiplierPerLevel; }
+                if (i <= 30) { amountXP += DB.zones.rewards[(int)questReward.xp].flatBonusPerLevel; amountXP *= DB.zones.rewards[(int)questReward.xp].multiplierPerLevel; }
             }
-            randomModifier = UnityEngine.Random.Range(1f, DB.zones.rewards[4].randomBonus);
+            randomModifier = UnityEngine.Random.Range(1f, DB.zones.rewards[(int)questReward.xp].randomBonus);
             amountXP *= randomModifier;
             amountXP *= .16f;
 
@@ -3457,7 +3457,7 @@ public class MotherBrain : Photon.MonoBehaviour
             amountXP *= tempAd;
             totalArenaXP += amountXP;
 
-            if (rewardChoice == 0)
+            if (rewardChoice == (int)questReward.gold)
             {
                 currencyGainGroup.position = new Vector3(0f, 3.26f, 1.87f);
                 currencyGainIcon[0].sprite = currencyIcons[0];
@@ -3490,7 +3490,7 @@ public class MotherBrain : Photon.MonoBehaviour
                 currencyTextCentering.position = new Vector3(-offset, currencyTextCentering.position.y, currencyTextCentering.position.z);
                 currencyGainGroup.localScale = new Vector3(1.3f, 1.3f, 1.3f);
             }
-            else if (rewardChoice == 2)
+            else if (rewardChoice == (int)questReward.skillpoints)
             {
                 currencyGainGroup.position = new Vector3(0f, 3.26f, 1.87f);
                 currencyGainIcon[0].sprite = currencyIcons[1];
@@ -3522,7 +3522,7 @@ public class MotherBrain : Photon.MonoBehaviour
                 currencyTextCentering.position = new Vector3(-offset, currencyTextCentering.position.y, currencyTextCentering.position.z);
                 currencyGainGroup.localScale = new Vector3(1.3f, 1.3f, 1.3f);
             }
-            else if (rewardChoice == 3)
+            else if (rewardChoice == (int)questReward.crystals)
             {
                 currencyGainGroup.position = new Vector3(0f, 3.26f, 1.87f);
                 currencyGainIcon[0].sprite = currencyIcons[2];
