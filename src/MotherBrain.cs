@@ -216,7 +216,7 @@ public class MotherBrain : Photon.MonoBehaviour
         float leftSide = waveGroup.position.x - waveMeshes[0].bounds.min.x;
         float rightSide = waveMeshes[1].bounds.max.x - waveGroup.position.x;
 
-        float pushtowards = ((leftSide - rightSide) * .5f);
+        float pushtowards = (leftSide - rightSide) * .5f;
         waveTransforms[0].position += new Vector3(pushtowards, 0f, 0f);
         waveTransforms[1].position += new Vector3(pushtowards, 0f, 0f);
 
@@ -247,11 +247,11 @@ public class MotherBrain : Photon.MonoBehaviour
         {
             abilityButtons[i].localScale = Vector3.zero;
         }
-        GameObject result = GameObject.Find("DATABASE");
+        GameObject databaseObject = GameObject.Find("DATABASE");
 
-        if (result != null)
+        if (databaseObject != null)
         {
-            DB = result.GetComponent<Database>();
+            DB = databaseObject.GetComponent<Database>();
         }
 
         for (int i = 0; i < partyFrames.Length; i++)
@@ -261,8 +261,8 @@ public class MotherBrain : Photon.MonoBehaviour
 
         for (int i = 1; i < DB.pullCount; i++)
         {
-            GameObject on = (GameObject)Instantiate(progressDots[i - 1].myGO);
-            progressDots[i] = on.GetComponent<ProgressDot>();
+            GameObject newDot = (GameObject)Instantiate(progressDots[i - 1].myGO);
+            progressDots[i] = newDot.GetComponent<ProgressDot>();
             progressDots[i].myTransform.parent = progressDots[0].myTransform.parent;
             progressDots[i].myTransform.position = progressDots[i - 1].myTransform.position;
             progressDots[i].myTransform.rotation = progressDots[i - 1].myTransform.rotation;
@@ -311,8 +311,8 @@ public class MotherBrain : Photon.MonoBehaviour
 
 
         PhotonNetwork.isMessageQueueRunning = true;
-        float rez = Screen.width;
-        draggingThreshold = rez * .03f;
+        float screenWidth = Screen.width;
+        draggingThreshold = screenWidth * .03f;
 
         for (int i = 0; i < DB.activeParty.Length; i++)
         {
@@ -344,19 +344,19 @@ public class MotherBrain : Photon.MonoBehaviour
                     {
                         // GET PREFAB PATH
                         tempPrefab = heroLink.myMinions[m].minionPrefab;
-                        float newHealth = heroLink.myMinions[m].healthRatio;
+                        float healthRatio = heroLink.myMinions[m].healthRatio;
                         if (heroLink.heroType == heroID.Cyrus && DB.heroes.heroes[(int)heroID.Cyrus].talents[1].active)
                         {
-                            newHealth *= 1.75f;
+                            healthRatio *= 1.75f;
                         }
-                        float newPower = heroLink.myMinions[m].powerRatio;
+                        float powerRatio = heroLink.myMinions[m].powerRatio;
                         if (heroLink.heroType == heroID.Cyrus && DB.heroes.heroes[(int)heroID.Cyrus].talents[2].active)
                         {
-                            newPower *= 1.25f;
+                            powerRatio *= 1.25f;
                         }
 
                         // GENERATE STATS STRING
-                        tempStats = (stats.weaponPower * newPower).ToString() + "|" + stats.abilityPower.ToString() + "|" + stats.armor.ToString() + "|" + stats.deflection.ToString() + "|" + stats.critChance.ToString() + "|" + stats.critPower.ToString() + "|" + stats.haste.ToString() + "|" + stats.skillHaste.ToString() + "|" + stats.regen.ToString() + "|" + stats.bonusHealing.ToString() + "|" + stats.noCooldownChance.ToString() + "|" + stats.lifeDrain.ToString() + "|" + stats.moveSpeed.ToString() + "|" + stats.bonusXP.ToString() + "|" + stats.bonusGold.ToString() + "|" + (stats.maxHealth * newHealth).ToString();
+                        tempStats = (stats.weaponPower * powerRatio).ToString() + "|" + stats.abilityPower.ToString() + "|" + stats.armor.ToString() + "|" + stats.deflection.ToString() + "|" + stats.critChance.ToString() + "|" + stats.critPower.ToString() + "|" + stats.haste.ToString() + "|" + stats.skillHaste.ToString() + "|" + stats.regen.ToString() + "|" + stats.bonusHealing.ToString() + "|" + stats.noCooldownChance.ToString() + "|" + stats.lifeDrain.ToString() + "|" + stats.moveSpeed.ToString() + "|" + stats.bonusXP.ToString() + "|" + stats.bonusGold.ToString() + "|" + (stats.maxHealth * healthRatio).ToString();
 
                         for (int j = 0; j < heroLink.myMinions[m].pool.Length; j++)
                         {
@@ -426,9 +426,9 @@ public class MotherBrain : Photon.MonoBehaviour
             }
 
             int mapIndex = DB.zones.zones[DB.activeZone].generatedQuests[DB.activeQuest].map;
-            string tPrefab = DB.zones.zones[DB.activeZone].maps[mapIndex].mapPath;
+            string mapPath = DB.zones.zones[DB.activeZone].maps[mapIndex].mapPath;
 
-            go = PhotonNetwork.Instantiate(tPrefab, new Vector3(0f, 0f, 0f), Quaternion.identity, 0, null);
+            go = PhotonNetwork.Instantiate(mapPath, new Vector3(0f, 0f, 0f), Quaternion.identity, 0, null);
             activeBackground = go.GetComponent<Background>();
 
             int tempTrackIndex = DB.zones.zones[DB.activeZone].maps[mapIndex].musicTrack;
@@ -439,9 +439,9 @@ public class MotherBrain : Photon.MonoBehaviour
             photonView.RPC("selectMusicTrack", PhotonTargets.All, tempTrackIndex);
         }
 
-        float rez2 = Screen.height;
-        float currentScreenRatio = rez / rez2;
-        float ratioDifference = ((currentScreenRatio - 16f / 9f) * -1f);
+        float screenHeight = Screen.height;
+        float currentScreenRatio = screenWidth / screenHeight;
+        float ratioDifference = (currentScreenRatio - 16f / 9f) * -1f;
         if (ratioDifference < .01f && ratioDifference > -.01f)
         {
             ratioDifference = 0f;
@@ -1150,9 +1150,9 @@ public class MotherBrain : Photon.MonoBehaviour
         {
             if (fadeWaveCounter)
             {
-                float fade = waveText.color.a;
-                fade -= Time.deltaTime * 1f;
-                if (fade <= 0f)
+                float alpha = waveText.color.a;
+                alpha -= Time.deltaTime;
+                if (alpha <= 0f)
                 {
                     waveText.color = new Color(1f, 1f, 1f, 1f);
                     UpdateWaveCount();
@@ -1160,7 +1160,7 @@ public class MotherBrain : Photon.MonoBehaviour
                 }
                 else
                 {
-                    waveText.color = new Color(1f, 1f, 1f, fade);
+                    waveText.color = new Color(1f, 1f, 1f, alpha);
                 }
             }
 
@@ -1328,12 +1328,12 @@ public class MotherBrain : Photon.MonoBehaviour
             {
                 if (selectedHero.actionList.actionList[selectedHero.specials[i]].charges == 0)
                 {
-                    float multi = (selectedHero.actionList.actionList[selectedHero.specials[i]].cooldown.x - selectedHero.actionList.actionList[selectedHero.specials[i]].recharge) / selectedHero.actionList.actionList[selectedHero.specials[i]].cooldown.x;
-                    if (multi < 0f)
+                    float remainingCooldown = (selectedHero.actionList.actionList[selectedHero.specials[i]].cooldown.x - selectedHero.actionList.actionList[selectedHero.specials[i]].recharge) / selectedHero.actionList.actionList[selectedHero.specials[i]].cooldown.x;
+                    if (remainingCooldown < 0f)
                     {
-                        multi = 0f;
+                        remainingCooldown = 0f;
                     }
-                    abilityShades[i].localScale = new Vector3(abilityShades[i].localScale.x, .9f * multi, abilityShades[i].localScale.z);
+                    abilityShades[i].localScale = new Vector3(abilityShades[i].localScale.x, .9f * remainingCooldown, abilityShades[i].localScale.z);
                 }
                 else
                 {
@@ -1497,22 +1497,22 @@ public class MotherBrain : Photon.MonoBehaviour
         }
 
         arenaWave++;
-        int addMobs = 1;
-        if (arenaWave > 35) { addMobs = 5; }
-        else if (arenaWave > 25) { addMobs = 4; }
-        else if (arenaWave > 15) { addMobs = 3; }
-        else if (arenaWave > 5) { addMobs = 2; }
+        int levelsGained = 1;
+        if (arenaWave > 35) { levelsGained = 5; }
+        else if (arenaWave > 25) { levelsGained = 4; }
+        else if (arenaWave > 15) { levelsGained = 3; }
+        else if (arenaWave > 5) { levelsGained = 2; }
 
         for (int i = 0; i < actorList.Length; i++)
         {
             if (actorList[i] != null && actorList[i].AI && !actorList[i].isHeroMinion)
             {
-                int eVar = (int)actorList[i].enemyType;
-                actorList[i].stats.weaponPower += DB.enemies.enemies[eVar].statsPerLevel.weaponPower * addMobs;
-                actorList[i].stats.maxHealth += DB.enemies.enemies[eVar].statsPerLevel.maxHealth * addMobs;
+                int enemyIndex = (int)actorList[i].enemyType;
+                actorList[i].stats.weaponPower += DB.enemies.enemies[enemyIndex].statsPerLevel.weaponPower * levelsGained;
+                actorList[i].stats.maxHealth += DB.enemies.enemies[enemyIndex].statsPerLevel.maxHealth * levelsGained;
             }
         }
-        arenaMobLevel += addMobs;
+        arenaMobLevel += levelsGained;
 
         fadeWaveCounter = true;
         waveRewardStep = 1;
@@ -1558,15 +1558,13 @@ public class MotherBrain : Photon.MonoBehaviour
 
         if (victoryRewardType == (int)questReward.item)
         {
-            itemInstance rewardItem;
-            rewardItem = DB.generateItem(theQuestLevel, false, true, 30, 50);
+            itemInstance rewardItem = DB.generateItem(theQuestLevel, false, true, 30, 50);
             victoryRewardAmount = (int)rewardItem.id;
             victoryEnchant = rewardItem.rank;
         }
         else if (victoryRewardType == (int)questReward.bossReward)
         {
-            itemInstance rewardItem;
-            rewardItem = DB.generateItem(theQuestLevel, true, true, 40, 55);
+            itemInstance rewardItem = DB.generateItem(theQuestLevel, true, true, 40, 55);
             victoryRewardAmount = (int)rewardItem.id;
             victoryEnchant = rewardItem.rank + 1;
         }
@@ -1671,8 +1669,8 @@ public class MotherBrain : Photon.MonoBehaviour
             xpFrame.localScale = new Vector3(3.5f, 3.5f, 3.5f);
             xpGainText[0].text = string.Empty;
             xpGainText[1].text = string.Empty;
-            float multiply = ((float)DB.xp / (float)DB.xpTable[DB.level]);
-            xpBar.localScale = new Vector3(multiply, xpBar.localScale.y, xpBar.localScale.z);
+            float xpFraction = (float)DB.xp / DB.xpTable[DB.level];
+            xpBar.localScale = new Vector3(xpFraction, xpBar.localScale.y, xpBar.localScale.z);
             xpBarWhite.localScale = xpBar.localScale;
 
             if (!DB.arenaMode)
@@ -1682,20 +1680,20 @@ public class MotherBrain : Photon.MonoBehaviour
                 currencyGainIcon[1].sprite = currencyIcons[3];
                 currencyGainTitle[0].text = "获得金币";
                 currencyGainTitle[1].text = currencyGainTitle[0].text;
-                float tempAd = 1f;
+                float bonusMultiplier = 1f;
                 for (int i = 0; i < 4; i++)
                 {
                     if (actorList[i] != null && actorList[i].isHero && actorList[i].stats.bonusGold > 0f)
                     {
-                        tempAd += actorList[i].stats.bonusGold;
+                        bonusMultiplier += actorList[i].stats.bonusGold;
                     }
                 }
-                if (tempAd > 3f)
+                if (bonusMultiplier > 3f)
                 {
-                    tempAd = 3f;
+                    bonusMultiplier = 3f;
                 }
                 float tempNum = victoryBaseGold;
-                tempNum *= tempAd;
+                tempNum *= bonusMultiplier;
                 victoryBaseGold = (int)Mathf.Round(tempNum);
                 DB.gold += victoryBaseGold;
 
@@ -1713,20 +1711,20 @@ public class MotherBrain : Photon.MonoBehaviour
         {
             victoryStep += 1;
 
-            float tempAd = 1f;
+            float bonusMultiplier = 1f;
             for (int i = 0; i < 4; i++)
             {
                 if (actorList[i] != null && actorList[i].isHero && actorList[i].stats.bonusXP > 0f)
                 {
-                    tempAd += actorList[i].stats.bonusXP;
+                    bonusMultiplier += actorList[i].stats.bonusXP;
                 }
             }
-            if (tempAd > 3f)
+            if (bonusMultiplier > 3f)
             {
-                tempAd = 3f;
+                bonusMultiplier = 3f;
             }
             float tempNum = victoryXP;
-            tempNum *= tempAd;
+            tempNum *= bonusMultiplier;
             if (victoryRewardType == (int)questReward.bossReward)
             {
                 tempNum *= 2.5f;
@@ -1751,8 +1749,8 @@ public class MotherBrain : Photon.MonoBehaviour
             else
             {
                 victoryStep += 1;
-                float multiply = ((float)DB.xp / (float)DB.xpTable[DB.level]);
-                xpBarWhite.localScale = new Vector3(multiply, xpBar.localScale.y, xpBar.localScale.z);
+                float xpFraction = (float)DB.xp / DB.xpTable[DB.level];
+                xpBarWhite.localScale = new Vector3(xpFraction, xpBar.localScale.y, xpBar.localScale.z);
             }
         }
         // level up?
@@ -1804,11 +1802,11 @@ public class MotherBrain : Photon.MonoBehaviour
             }
             else
             {
-                float multiply = ((float)DB.xp / (float)DB.xpTable[DB.level]);
-                xpBarWhite.localScale = new Vector3(multiply, xpBar.localScale.y, xpBar.localScale.z);
+                float xpFraction = (float)DB.xp / DB.xpTable[DB.level];
+                xpBarWhite.localScale = new Vector3(xpFraction, xpBar.localScale.y, xpBar.localScale.z);
             }
         }
-        // shows crystals?
+        // hide the xp bar unless xp is the reward, fade the currency display
         else if (victoryStep == 7 && victorySequenceTime >= 7.25f)
         {
             victoryStep += 1;
@@ -1871,20 +1869,20 @@ public class MotherBrain : Photon.MonoBehaviour
                     currencyGainIcon[1].sprite = currencyIcons[3];
                     currencyGainTitle[0].text = "奖励金币!";
                     currencyGainTitle[1].text = currencyGainTitle[0].text;
-                    float tempAd = 1f;
+                    float bonusMultiplier = 1f;
                     for (int i = 0; i < 4; i++)
                     {
                         if (actorList[i] != null && actorList[i].isHero && actorList[i].stats.bonusGold > 0f)
                         {
-                            tempAd += actorList[i].stats.bonusGold;
+                            bonusMultiplier += actorList[i].stats.bonusGold;
                         }
                     }
-                    if (tempAd > 3f)
+                    if (bonusMultiplier > 3f)
                     {
-                        tempAd = 3f;
+                        bonusMultiplier = 3f;
                     }
                     float tempNum = victoryRewardAmount;
-                    tempNum *= tempAd;
+                    tempNum *= bonusMultiplier;
                     victoryRewardAmount = (int)Mathf.Round(tempNum);
                     DB.gold += victoryRewardAmount;
 
@@ -1951,20 +1949,20 @@ public class MotherBrain : Photon.MonoBehaviour
                     currencyGainIcon[1].sprite = currencyIcons[4];
                     currencyGainTitle[0].text = "获得技能点!";
                     currencyGainTitle[1].text = currencyGainTitle[0].text;
-                    float tempAd = 1f;
+                    float bonusMultiplier = 1f;
                     for (int i = 0; i < 4; i++)
                     {
                         if (actorList[i] != null && actorList[i].isHero && actorList[i].stats.bonusXP > 0f)
                         {
-                            tempAd += actorList[i].stats.bonusXP;
+                            bonusMultiplier += actorList[i].stats.bonusXP;
                         }
                     }
-                    if (tempAd > 3f)
+                    if (bonusMultiplier > 3f)
                     {
-                        tempAd = 3f;
+                        bonusMultiplier = 3f;
                     }
                     float tempNum = victoryRewardAmount;
-                    tempNum *= tempAd;
+                    tempNum *= bonusMultiplier;
                     victoryRewardAmount = (int)Mathf.Round(tempNum);
                     DB.skillPoints += victoryRewardAmount;
 
@@ -1981,20 +1979,20 @@ public class MotherBrain : Photon.MonoBehaviour
                     currencyGainIcon[1].sprite = currencyIcons[5];
                     currencyGainTitle[0].text = "获得水晶!";
                     currencyGainTitle[1].text = currencyGainTitle[0].text;
-                    float tempAd = 1f;
+                    float bonusMultiplier = 1f;
                     for (int i = 0; i < 4; i++)
                     {
                         if (actorList[i] != null && actorList[i].isHero && actorList[i].stats.bonusGold > 0f)
                         {
-                            tempAd += actorList[i].stats.bonusGold;
+                            bonusMultiplier += actorList[i].stats.bonusGold;
                         }
                     }
-                    if (tempAd > 3f)
+                    if (bonusMultiplier > 3f)
                     {
-                        tempAd = 3f;
+                        bonusMultiplier = 3f;
                     }
                     float tempNum = victoryRewardAmount;
-                    tempNum *= tempAd;
+                    tempNum *= bonusMultiplier;
                     victoryRewardAmount = (int)Mathf.Round(tempNum);
                     DB.crystals += victoryRewardAmount;
 
@@ -2006,20 +2004,20 @@ public class MotherBrain : Photon.MonoBehaviour
                 }
                 else if (victoryRewardType == (int)questReward.xp)
                 {
-                    float tempAd = 1f;
+                    float bonusMultiplier = 1f;
                     for (int i = 0; i < 4; i++)
                     {
                         if (actorList[i] != null && actorList[i].isHero && actorList[i].stats.bonusXP > 0f)
                         {
-                            tempAd += actorList[i].stats.bonusXP;
+                            bonusMultiplier += actorList[i].stats.bonusXP;
                         }
                     }
-                    if (tempAd > 3f)
+                    if (bonusMultiplier > 3f)
                     {
-                        tempAd = 3f;
+                        bonusMultiplier = 3f;
                     }
                     float tempNum = victoryRewardAmount;
-                    tempNum *= tempAd;
+                    tempNum *= bonusMultiplier;
                     victoryRewardAmount = (int)Mathf.Round(tempNum);
                     DB.xp += victoryRewardAmount;
                     xpGainText[0].text = "+" + victoryRewardAmount.ToString() + " xp";
@@ -2044,8 +2042,8 @@ public class MotherBrain : Photon.MonoBehaviour
             else
             {
                 victoryStep = 9;
-                float multiply = ((float)DB.xp / (float)DB.xpTable[DB.level]);
-                xpBarWhite.localScale = new Vector3(multiply, xpBar.localScale.y, xpBar.localScale.z);
+                float xpFraction = (float)DB.xp / DB.xpTable[DB.level];
+                xpBarWhite.localScale = new Vector3(xpFraction, xpBar.localScale.y, xpBar.localScale.z);
             }
         }
         else if (victoryStep == 51 && victorySequenceTime >= 8.45f)
@@ -2095,8 +2093,8 @@ public class MotherBrain : Photon.MonoBehaviour
             else
             {
                 victoryStep = 9;
-                float multiply = ((float)DB.xp / (float)DB.xpTable[DB.level]);
-                xpBarWhite.localScale = new Vector3(multiply, xpBar.localScale.y, xpBar.localScale.z);
+                float xpFraction = (float)DB.xp / DB.xpTable[DB.level];
+                xpBarWhite.localScale = new Vector3(xpFraction, xpBar.localScale.y, xpBar.localScale.z);
             }
         }
         else if (victoryStep == 20 && victorySequenceTime >= 9.2f)
@@ -2518,8 +2516,8 @@ public class MotherBrain : Photon.MonoBehaviour
 
                 fingerInfo[i].myLine.localEulerAngles = new Vector3(90f, 0f, angle);
 
-                float dist2 = Vector3.Distance(fingerInfo[i].myLine.position, fingerInfo[i].myDot.position);
-                fingerInfo[i].myLine.localScale = new Vector3(.8f, dist2, 1f);
+                float lineLength = Vector3.Distance(fingerInfo[i].myLine.position, fingerInfo[i].myDot.position);
+                fingerInfo[i].myLine.localScale = new Vector3(.8f, lineLength, 1f);
 
                 fingerInfo[i].myDot.localScale = Vector3.Lerp(fingerInfo[i].myDot.localScale, new Vector3(.5f, .5f, .5f), 14f * Time.deltaTime / Time.timeScale);
             }
@@ -2551,8 +2549,8 @@ public class MotherBrain : Photon.MonoBehaviour
 
                     fingerInfo[i].myLine.localEulerAngles = new Vector3(90f, 0f, angle);
 
-                    float dist2 = Vector3.Distance(fingerInfo[i].myLine.position, fingerInfo[i].myDot.position);
-                    fingerInfo[i].myLine.localScale = new Vector3(Mathf.Lerp(fingerInfo[i].myLine.localScale.x, 2f, 8f * Time.deltaTime / Time.timeScale), dist2, 1f);
+                    float lineLength = Vector3.Distance(fingerInfo[i].myLine.position, fingerInfo[i].myDot.position);
+                    fingerInfo[i].myLine.localScale = new Vector3(Mathf.Lerp(fingerInfo[i].myLine.localScale.x, 2f, 8f * Time.deltaTime / Time.timeScale), lineLength, 1f);
                     fingerInfo[i].myDot.localScale = Vector3.Lerp(fingerInfo[i].myDot.localScale, new Vector3(1f, 1f, 1f), 14f * Time.deltaTime / Time.timeScale);
                 }
                 else
@@ -2581,8 +2579,8 @@ public class MotherBrain : Photon.MonoBehaviour
 
                     fingerInfo[i].myLine.localEulerAngles = new Vector3(90f, 0f, angle);
 
-                    float dist2 = Vector3.Distance(fingerInfo[i].myLine.position, fingerInfo[i].myDot.position);
-                    fingerInfo[i].myLine.localScale = new Vector3(Mathf.Lerp(fingerInfo[i].myLine.localScale.x, 2f, 8f * Time.deltaTime / Time.timeScale), dist2, 1f);
+                    float lineLength = Vector3.Distance(fingerInfo[i].myLine.position, fingerInfo[i].myDot.position);
+                    fingerInfo[i].myLine.localScale = new Vector3(Mathf.Lerp(fingerInfo[i].myLine.localScale.x, 2f, 8f * Time.deltaTime / Time.timeScale), lineLength, 1f);
                     fingerInfo[i].myDot.localScale = Vector3.Lerp(fingerInfo[i].myDot.localScale, new Vector3(1f, 1f, 1f), 14f * Time.deltaTime / Time.timeScale);
                 }
             }
@@ -2690,7 +2688,7 @@ public class MotherBrain : Photon.MonoBehaviour
             }
         }
 
-        int m = 0;
+        int quickSelectCount = 0;
         for (int n = 0; n < actorList.Length; n++)
         {
             if (actorList[n] != null && actorList[n].controllable && actorList[n].isHero)
@@ -2698,7 +2696,7 @@ public class MotherBrain : Photon.MonoBehaviour
                 Vector3 add = new Vector3(0f, 0f, 0f);
                 if (DB.tutorialMode)
                 {
-                    add = add + new Vector3(0f, 0f, 2f);
+                    add += new Vector3(0f, 0f, 2f);
                 }
                 if (n < 4)
                 {
@@ -2710,8 +2708,8 @@ public class MotherBrain : Photon.MonoBehaviour
                     actorList[n].myTransform.position = new Vector3(0f, 0f, 0f);
                 }
 
-                heroQuickSelect[m] = actorList[n];
-                m += 1;
+                heroQuickSelect[quickSelectCount] = actorList[n];
+                quickSelectCount += 1;
             }
         }
 
@@ -2910,15 +2908,15 @@ public class MotherBrain : Photon.MonoBehaviour
     {
         for (int i = 0; i < actorList.Length; i++)
         {
-            if (actorList[i].inUse == false && actorList[i].enemyType == whichEnemy)
+            if (!actorList[i].inUse && actorList[i].enemyType == whichEnemy)
             {
-                int assignSpawnerID = actorList[i].photonView.viewID;
+                int spawnedActorID = actorList[i].photonView.viewID;
 
                 int assignTargetID = 0;
                 float startX = 0f;
                 float startZ = 0f;
-                float secondX = 0f;
-                float secondZ = 0f;
+                float moveX = 0f;
+                float moveZ = 0f;
 
                 if (DB.enemies.enemies[(int)whichEnemy].spawnType == SpawnType.bat)
                 {
@@ -3128,7 +3126,7 @@ public class MotherBrain : Photon.MonoBehaviour
                         startX = startX * -1f;
                     }
 
-                    assignTargetID = assignSpawnerID;
+                    assignTargetID = spawnedActorID;
                 }
                 else if (DB.enemies.enemies[(int)whichEnemy].spawnType == SpawnType.goblin)
                 {
@@ -3175,13 +3173,13 @@ public class MotherBrain : Photon.MonoBehaviour
                 {
                     startX = borders[2].position.x + UnityEngine.Random.Range(3f, 3.5f);
                     startZ = UnityEngine.Random.Range(borders[1].position.z + 2f, borders[0].position.z);
-                    secondX = startX - UnityEngine.Random.Range(6f, 11.5f);
-                    secondZ = startZ;
+                    moveX = startX - UnityEngine.Random.Range(6f, 11.5f);
+                    moveZ = startZ;
 
                     if (!rightSide)
                     {
                         startX = startX * -1f;
-                        secondX = secondX * -1f;
+                        moveX = moveX * -1f;
                     }
 
                     bool validSpawnTarget = false;
@@ -3228,7 +3226,7 @@ public class MotherBrain : Photon.MonoBehaviour
                 }
 
                 int assignType = (int)DB.enemies.enemies[(int)whichEnemy].spawnType;
-                photonView.RPC("executeSpawn", PhotonTargets.All, assignSpawnerID, startX, startZ, assignType, assignTargetID, secondX, secondZ);
+                photonView.RPC("executeSpawn", PhotonTargets.All, spawnedActorID, startX, startZ, assignType, assignTargetID, moveX, moveZ);
                 i = actorList.Length;
             }
         }
@@ -3417,16 +3415,14 @@ public class MotherBrain : Photon.MonoBehaviour
                 rewardChoice = UnityEngine.Random.Range(0, 4);
             }
 
-            float amountReward = 1f;
-            float randomModifier = 0f;
-            amountReward = DB.zones.rewards[rewardChoice].rewardBase;
+            float amountReward = DB.zones.rewards[rewardChoice].rewardBase;
             for (int i = 1; i < arenaMobLevel - 1; i++)
             {
                 amountReward += DB.zones.rewards[rewardChoice].flatBonusPerLevel;
                 if (i <= 30) { amountReward *= DB.zones.rewards[rewardChoice].multiplierPerLevel; }
                 else { amountReward += DB.zones.rewards[rewardChoice].flatBonusPerLevel * .5f; }
             }
-            randomModifier = UnityEngine.Random.Range(1f, DB.zones.rewards[rewardChoice].randomBonus);
+            float randomModifier = UnityEngine.Random.Range(1f, DB.zones.rewards[rewardChoice].randomBonus);
             amountReward *= randomModifier;
 
             amountReward *= .16f;
@@ -3442,19 +3438,19 @@ public class MotherBrain : Photon.MonoBehaviour
             amountXP *= randomModifier;
             amountXP *= .16f;
 
-            float tempAd = 1f;
+            float bonusMultiplier = 1f;
             for (int i = 0; i < 4; i++)
             {
                 if (actorList[i] != null && actorList[i].isHero && actorList[i].stats.bonusXP > 0f)
                 {
-                    tempAd += actorList[i].stats.bonusXP;
+                    bonusMultiplier += actorList[i].stats.bonusXP;
                 }
             }
-            if (tempAd > 3f)
+            if (bonusMultiplier > 3f)
             {
-                tempAd = 3f;
+                bonusMultiplier = 3f;
             }
-            amountXP *= tempAd;
+            amountXP *= bonusMultiplier;
             totalArenaXP += amountXP;
 
             if (rewardChoice == (int)questReward.gold)
@@ -3464,21 +3460,21 @@ public class MotherBrain : Photon.MonoBehaviour
                 currencyGainIcon[1].sprite = currencyIcons[3];
                 currencyGainTitle[0].text = "Wave Complete!";
                 currencyGainTitle[1].text = currencyGainTitle[0].text;
-                tempAd = 1f;
+                bonusMultiplier = 1f;
                 for (int i = 0; i < 4; i++)
                 {
                     if (actorList[i] != null && actorList[i].isHero && actorList[i].stats.bonusGold > 0f)
                     {
-                        tempAd += actorList[i].stats.bonusGold;
+                        bonusMultiplier += actorList[i].stats.bonusGold;
                     }
                 }
                 float tempNum = amountReward;
-                if (tempAd > 3f)
+                if (bonusMultiplier > 3f)
                 {
-                    tempAd = 3f;
+                    bonusMultiplier = 3f;
                 }
-                tempNum *= tempAd;
-                amountReward = (int)Mathf.Round(tempNum);
+                tempNum *= bonusMultiplier;
+                amountReward = Mathf.Round(tempNum);
 
 
                 DB.gold += (int)amountReward;
@@ -3497,21 +3493,21 @@ public class MotherBrain : Photon.MonoBehaviour
                 currencyGainIcon[1].sprite = currencyIcons[4];
                 currencyGainTitle[0].text = "Wave Complete!";
                 currencyGainTitle[1].text = currencyGainTitle[0].text;
-                tempAd = 1f;
+                bonusMultiplier = 1f;
                 for (int i = 0; i < 4; i++)
                 {
                     if (actorList[i] != null && actorList[i].isHero && actorList[i].stats.bonusXP > 0f)
                     {
-                        tempAd += actorList[i].stats.bonusXP;
+                        bonusMultiplier += actorList[i].stats.bonusXP;
                     }
                 }
-                if (tempAd > 3f)
+                if (bonusMultiplier > 3f)
                 {
-                    tempAd = 3f;
+                    bonusMultiplier = 3f;
                 }
                 float tempNum = amountReward;
-                tempNum *= tempAd;
-                amountReward = (int)Mathf.Round(tempNum);
+                tempNum *= bonusMultiplier;
+                amountReward = Mathf.Round(tempNum);
 
                 DB.skillPoints += (int)amountReward;
                 totalArenaSkills += (int)amountReward;
@@ -3529,21 +3525,21 @@ public class MotherBrain : Photon.MonoBehaviour
                 currencyGainIcon[1].sprite = currencyIcons[5];
                 currencyGainTitle[0].text = "Wave Complete!";
                 currencyGainTitle[1].text = currencyGainTitle[0].text;
-                tempAd = 1f;
+                bonusMultiplier = 1f;
                 for (int i = 0; i < 4; i++)
                 {
                     if (actorList[i] != null && actorList[i].isHero && actorList[i].stats.bonusGold > 0f)
                     {
-                        tempAd += actorList[i].stats.bonusGold;
+                        bonusMultiplier += actorList[i].stats.bonusGold;
                     }
                 }
-                if (tempAd > 3f)
+                if (bonusMultiplier > 3f)
                 {
-                    tempAd = 3f;
+                    bonusMultiplier = 3f;
                 }
                 float tempNum = amountReward;
-                tempNum *= tempAd;
-                amountReward = (int)Mathf.Round(tempNum);
+                tempNum *= bonusMultiplier;
+                amountReward = Mathf.Round(tempNum);
 
                 DB.crystals += (int)amountReward;
                 totalArenaCrystals += (int)amountReward;
