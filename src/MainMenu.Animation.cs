@@ -192,18 +192,18 @@ public partial class MainMenu : Photon.MonoBehaviour {
         if (draggingStats == -1) {
             // Snaps the list to whole 0.51-unit rows: multiply by 1/0.51, round, scale back. A y
             // of 1.3 gives 2.549, rounds to 3, snaps to 1.53.
-            float ls = statSlider.localPosition.y * 1.96078431f;//divide by 0.51
-            ls = Mathf.Round(ls);
-            ls *= 0.51f;
+            float snappedY = statSlider.localPosition.y * 1.96078431f;//divide by 0.51
+            snappedY = Mathf.Round(snappedY);
+            snappedY *= 0.51f;
             // Ten rows fit on the panel, so with ten or fewer stats the list stays at the top.
             // Otherwise the highest offset is (totalStatsShown-10)*0.51; 14 stats allow up to
             // 2.04.
-            if (ls < 0 || totalStatsShown <= 10) {
-                ls = 0;
-            } else if (ls > (totalStatsShown-10)*0.51f) {
-                ls = (totalStatsShown-10)*0.51f;
+            if (snappedY < 0 || totalStatsShown <= 10) {
+                snappedY = 0;
+            } else if (snappedY > (totalStatsShown-10)*0.51f) {
+                snappedY = (totalStatsShown-10)*0.51f;
             }
-            statSlider.localPosition = Vector3.Lerp(statSlider.localPosition, new Vector3(statSlider.localPosition.x, ls, statSlider.localPosition.z), Time.deltaTime * 12);
+            statSlider.localPosition = Vector3.Lerp(statSlider.localPosition, new Vector3(statSlider.localPosition.x, snappedY, statSlider.localPosition.z), Time.deltaTime * 12);
         }
         
         //-IF A STAT SLOT IS OUT OF THE BOUNDS OF THE PANEL, HIDE IT!
@@ -334,8 +334,8 @@ public partial class MainMenu : Photon.MonoBehaviour {
         if (menuState == "talents") {
             // Below two talent points the talent panel swaps to its second state and slider 17 is
             // hidden. At two or more, slider 17 is shown instead.
-            int d = (int)DB.activeParty[selectedHeroSlot];
-            if (DB.heroes.heroes[d].talentPoints < 2) {
+            int heroNo = (int)DB.activeParty[selectedHeroSlot];
+            if (DB.heroes.heroes[heroNo].talentPoints < 2) {
                 UISliders[16].show2 = true;
                 UISliders[17].show = false;
             } else {

@@ -496,12 +496,12 @@ public partial class MainMenu : Photon.MonoBehaviour{
 							}else if(grabbedGear != -1){
 								// A gear grab needs a selected hero. selectedHeroSlot indexes
 								// activeParty.
-								int currentSlot = (int)DB.activeParty[selectedHeroSlot];
-								grabbedItemID = DB.heroes.heroes[currentSlot].equipment[grabbedGear].id;
-								grabbedItemRank = DB.heroes.heroes[currentSlot].equipment[grabbedGear].rank;
-								grabbedItemReturnPrice = DB.heroes.heroes[currentSlot].equipment[grabbedGear].returnPrice;
-								DB.heroes.heroes[currentSlot].equipment[grabbedGear].id=itemID.empty;
-								DB.heroes.heroes[currentSlot].equipment[grabbedGear].rank=0;
+								int heroNo = (int)DB.activeParty[selectedHeroSlot];
+								grabbedItemID = DB.heroes.heroes[heroNo].equipment[grabbedGear].id;
+								grabbedItemRank = DB.heroes.heroes[heroNo].equipment[grabbedGear].rank;
+								grabbedItemReturnPrice = DB.heroes.heroes[heroNo].equipment[grabbedGear].returnPrice;
+								DB.heroes.heroes[heroNo].equipment[grabbedGear].id=itemID.empty;
+								DB.heroes.heroes[heroNo].equipment[grabbedGear].rank=0;
 								if(grabbedItemID != itemID.empty){
 									draggedIcon.position = gearIcons[grabbedGear].transform.position;
 									updateInventory();
@@ -522,8 +522,8 @@ public partial class MainMenu : Photon.MonoBehaviour{
 								dragMode = true;
 								updateDescription((int)grabbedItemID, grabbedItemRank, grabbedItemReturnPrice);
 								// An item with no icon name falls back to the "sword1" sprite.
-								string gets = DB.items.items[(int)grabbedItemID].icon;if(gets == string.Empty){gets = "sword1";}
-								draggedIconRend.sprite = Resources.Load<Sprite>("ItemIcons/"+gets);
+								string iconName = DB.items.items[(int)grabbedItemID].icon;if(iconName == string.Empty){iconName = "sword1";}
+								draggedIconRend.sprite = Resources.Load<Sprite>("ItemIcons/"+iconName);
 								gearSlotHints();
 								if(grabbedInv > -1 && menuState == "shop"){
 									merchantArrows[0].enabled = true;
@@ -542,7 +542,7 @@ public partial class MainMenu : Photon.MonoBehaviour{
 					// stat row is 0.51 units, and 10 rows fit, so the scroll limit is
 					// (total-10)*0.51. For example, 16 stats give 3.06. With 10 or fewer stats the
 					// panel stays at 0.
-					Vector3 desiredPos = statsStartPosition + -new Vector3(0f, deltaY*7.8f, 0f);
+					Vector3 desiredPos = statsStartPosition - new Vector3(0f, deltaY*7.8f, 0f);
 					if(desiredPos.y < 0f || totalStatsShown <= 10){
 						desiredPos = new Vector3(desiredPos.x, 0f,desiredPos.z);
 					}else if(desiredPos.y > (totalStatsShown-10)*0.51f){
@@ -555,7 +555,7 @@ public partial class MainMenu : Photon.MonoBehaviour{
 					// Horizontal swipe distance is turned into world units and scaled by 1.45, so
 					// the strip moves faster than the finger.
 					float deltaX = (start.x-end.x)*1.45f;
-					Vector3 desiredPos = partyStartPosition + -new Vector3(deltaX,0f,0f);
+					Vector3 desiredPos = partyStartPosition - new Vector3(deltaX,0f,0f);
 					partySlider.localPosition = Vector3.Lerp(partySlider.localPosition, desiredPos, 10f*Time.deltaTime);
 				}else if(dragMode){//move grabbed object:
 					draggedIcon.position = Vector3.Lerp(draggedIcon.position, cameraLens.ScreenToWorldPoint(new Vector3(TouchPosition.x, TouchPosition.y, 5f)), Time.deltaTime*17f);
@@ -591,8 +591,8 @@ public partial class MainMenu : Photon.MonoBehaviour{
 				// A tap on the pin that is already locked on starts its quest. Any other tap picks
 				// the nearest pin within 2.3 world units and locks onto it.
 				if(Physics.Raycast (ray, out hit, 25f, questMask)){//raycast at unexpanded pins so player doesn't expand the auto-lockon pin
-					QuestPin tempBut = hit.transform.parent.parent.gameObject.GetComponent<QuestPin>();
-					if(tempBut == closestPin){//if they are trying to expand/use the auto pin, expand it
+					QuestPin tappedPin = hit.transform.parent.parent.gameObject.GetComponent<QuestPin>();
+					if(tappedPin == closestPin){//if they are trying to expand/use the auto pin, expand it
 						suppressAutoPin = true;
 						int pullToSelect = 0;
 						// Picks the first pull slot still marked -1. If none is -1, the first slot
@@ -632,9 +632,9 @@ public partial class MainMenu : Photon.MonoBehaviour{
 			// Hero cards are spaced 2.3 units apart, and the strip covers heroSelectSprites.Length
 			// cards. Going past either end shifts the strip by one full length so it wraps around.
 			if(partySlider.localPosition.x>0f){//correct for wraparound too far to the right
-				partySlider.localPosition = new Vector3( partySlider.localPosition.x-(2.3f)*heroSelectSprites.Length, partySlider.localPosition.y, partySlider.localPosition.z);
+				partySlider.localPosition = new Vector3( partySlider.localPosition.x-2.3f*heroSelectSprites.Length, partySlider.localPosition.y, partySlider.localPosition.z);
 			}else if(partySlider.localPosition.x < -2.3*heroSelectSprites.Length){//wraparound too far to the left
-				partySlider.localPosition = new Vector3( partySlider.localPosition.x+(2.3f)*heroSelectSprites.Length, partySlider.localPosition.y, partySlider.localPosition.z);
+				partySlider.localPosition = new Vector3( partySlider.localPosition.x+2.3f*heroSelectSprites.Length, partySlider.localPosition.y, partySlider.localPosition.z);
 			}
 			// Snaps to the nearest card. For example, x = -5.0 gives -2.17, which rounds to -2, so
 			// hero 2 is selected and the snap target becomes -4.6. An index past the hero list
@@ -658,11 +658,11 @@ public partial class MainMenu : Photon.MonoBehaviour{
 					// gets the same shift, so the easing does not sweep across the whole strip.
 					partySliderSnapPosition = new Vector3(partySliderSnapPosition.x-2.3f, partySliderSnapPosition.y, partySliderSnapPosition.z);
 					if(partySliderSnapPosition.x>0f){//correct for wraparound too far to the right
-						partySliderSnapPosition = new Vector3( partySliderSnapPosition.x-(2.3f)*heroSelectSprites.Length, partySliderSnapPosition.y, partySliderSnapPosition.z);
-						partySlider.localPosition = new Vector3( partySlider.localPosition.x-(2.3f)*heroSelectSprites.Length, partySlider.localPosition.y, partySlider.localPosition.z);
+						partySliderSnapPosition = new Vector3( partySliderSnapPosition.x-2.3f*heroSelectSprites.Length, partySliderSnapPosition.y, partySliderSnapPosition.z);
+						partySlider.localPosition = new Vector3( partySlider.localPosition.x-2.3f*heroSelectSprites.Length, partySlider.localPosition.y, partySlider.localPosition.z);
 					}else if(partySliderSnapPosition.x < -2.3*heroSelectSprites.Length){//wraparound too far to the left
-						partySliderSnapPosition = new Vector3( partySliderSnapPosition.x+(2.3f)*heroSelectSprites.Length, partySliderSnapPosition.y, partySliderSnapPosition.z);
-						partySlider.localPosition = new Vector3( partySlider.localPosition.x+(2.3f)*heroSelectSprites.Length, partySlider.localPosition.y, partySlider.localPosition.z);
+						partySliderSnapPosition = new Vector3( partySliderSnapPosition.x+2.3f*heroSelectSprites.Length, partySliderSnapPosition.y, partySliderSnapPosition.z);
+						partySlider.localPosition = new Vector3( partySlider.localPosition.x+2.3f*heroSelectSprites.Length, partySlider.localPosition.y, partySlider.localPosition.z);
 					}
 				}
 				if(hit.transform.name == "CycleLeft"){
@@ -671,11 +671,11 @@ public partial class MainMenu : Photon.MonoBehaviour{
 					updateHeroDescription(highlightedHero);
 					partySliderSnapPosition = new Vector3(partySliderSnapPosition.x+2.3f, partySliderSnapPosition.y, partySliderSnapPosition.z);
 					if(partySliderSnapPosition.x>0f){//correct for wraparound too far to the right
-						partySliderSnapPosition = new Vector3( partySliderSnapPosition.x-(2.3f)*heroSelectSprites.Length, partySliderSnapPosition.y, partySliderSnapPosition.z);
-						partySlider.localPosition = new Vector3( partySlider.localPosition.x-(2.3f)*heroSelectSprites.Length, partySlider.localPosition.y, partySlider.localPosition.z);
+						partySliderSnapPosition = new Vector3( partySliderSnapPosition.x-2.3f*heroSelectSprites.Length, partySliderSnapPosition.y, partySliderSnapPosition.z);
+						partySlider.localPosition = new Vector3( partySlider.localPosition.x-2.3f*heroSelectSprites.Length, partySlider.localPosition.y, partySlider.localPosition.z);
 					}else if(partySliderSnapPosition.x < -2.3*heroSelectSprites.Length){//wraparound too far to the left
-						partySliderSnapPosition = new Vector3( partySliderSnapPosition.x+(2.3f)*heroSelectSprites.Length, partySliderSnapPosition.y, partySliderSnapPosition.z);
-						partySlider.localPosition = new Vector3( partySlider.localPosition.x+(2.3f)*heroSelectSprites.Length, partySlider.localPosition.y, partySlider.localPosition.z);
+						partySliderSnapPosition = new Vector3( partySliderSnapPosition.x+2.3f*heroSelectSprites.Length, partySliderSnapPosition.y, partySliderSnapPosition.z);
+						partySlider.localPosition = new Vector3( partySlider.localPosition.x+2.3f*heroSelectSprites.Length, partySlider.localPosition.y, partySlider.localPosition.z);
 					}
 				}
 			}
@@ -711,23 +711,23 @@ public partial class MainMenu : Photon.MonoBehaviour{
 						//GEAR SELECT ITEM:
 						for(int i = 0; i < gearIcons.Length; i++){
 							if(hit.transform == gearIcons[i].transform){//tap item - expand slection glow around it and update description with item.
-								int currentSlot = (int)DB.activeParty[selectedHeroSlot];
+								int heroNo = (int)DB.activeParty[selectedHeroSlot];
 								PlaySound(0);
 								itemSelectGlow.localScale = new Vector3(1.4f, 1.4f, 1.4f);
 								itemSelectGlow.position = hit.transform.position + new Vector3(0f,0f,-0.3f);
-								updateDescription((int)DB.heroes.heroes[currentSlot].equipment[i].id, DB.heroes.heroes[currentSlot].equipment[i].rank, DB.heroes.heroes[currentSlot].equipment[i].returnPrice);
+								updateDescription((int)DB.heroes.heroes[heroNo].equipment[i].id, DB.heroes.heroes[heroNo].equipment[i].rank, DB.heroes.heroes[heroNo].equipment[i].returnPrice);
 								selectedGearSlot = i;
-								if(menuState == "enchant" && DB.heroes.heroes[currentSlot].equipment[i].id != itemID.empty){//preview in enchant mode
+								if(menuState == "enchant" && DB.heroes.heroes[heroNo].equipment[i].id != itemID.empty){//preview in enchant mode
 									cachedStats = DB.compileStats(DB.activeParty[selectedHeroSlot]);
 									// Computes the preview by raising the rank by one temporarily,
 									// compiling the stats, then restoring the rank. The restore
 									// must stay directly after compileStats, or the item keeps the
 									// extra rank.
-									DB.heroes.heroes[currentSlot].equipment[i].rank += 1;
+									DB.heroes.heroes[heroNo].equipment[i].rank += 1;
 									StatPack newStats = DB.compileStats(DB.activeParty[selectedHeroSlot]);
-									DB.heroes.heroes[currentSlot].equipment[i].rank -= 1;
+									DB.heroes.heroes[heroNo].equipment[i].rank -= 1;
 									updateStats(newStats, true);
-								}else if(menuState == "enchant" && DB.heroes.heroes[currentSlot].equipment[i].id == itemID.empty){
+								}else if(menuState == "enchant" && DB.heroes.heroes[heroNo].equipment[i].id == itemID.empty){
 									cachedStats = DB.compileStats(DB.activeParty[selectedHeroSlot]);
 									updateStats(cachedStats, false);//un-preview items
 								}
@@ -824,8 +824,8 @@ public partial class MainMenu : Photon.MonoBehaviour{
 				}else if(Physics.Raycast (ray, out hit, 10f, itemMask)){//if(hit item)
 					selectedGearSlot = -1;
 					selectedBagSlot = -1;
-					int currentSlot = -1;
-					if(selectedHeroSlot > -1){currentSlot = (int)DB.activeParty[selectedHeroSlot];}
+					int heroNo = -1;
+					if(selectedHeroSlot > -1){heroNo = (int)DB.activeParty[selectedHeroSlot];}
 					if(validDestination(hit.transform)){//in a valid destination:
 						// A valid drop swaps the source and destination slots, so an item already
 						// at the destination moves back to where the dragged item came from.
@@ -841,25 +841,25 @@ public partial class MainMenu : Photon.MonoBehaviour{
 							PlaySound(2);
 							selectedBagSlot = destinationInv;
 						}else if(destinationGear != -1 && grabbedInv != -1){//bag to slot:
-							DB.inventory[grabbedInv].id = DB.heroes.heroes[currentSlot].equipment[destinationGear].id;
-							DB.inventory[grabbedInv].rank = DB.heroes.heroes[currentSlot].equipment[destinationGear].rank;
-							DB.inventory[grabbedInv].returnPrice= DB.heroes.heroes[currentSlot].equipment[destinationGear].returnPrice;
-							DB.heroes.heroes[currentSlot].equipment[destinationGear].id = grabbedItemID;
-							DB.heroes.heroes[currentSlot].equipment[destinationGear].rank = grabbedItemRank;
-							DB.heroes.heroes[currentSlot].equipment[destinationGear].returnPrice = grabbedItemReturnPrice;
+							DB.inventory[grabbedInv].id = DB.heroes.heroes[heroNo].equipment[destinationGear].id;
+							DB.inventory[grabbedInv].rank = DB.heroes.heroes[heroNo].equipment[destinationGear].rank;
+							DB.inventory[grabbedInv].returnPrice= DB.heroes.heroes[heroNo].equipment[destinationGear].returnPrice;
+							DB.heroes.heroes[heroNo].equipment[destinationGear].id = grabbedItemID;
+							DB.heroes.heroes[heroNo].equipment[destinationGear].rank = grabbedItemRank;
+							DB.heroes.heroes[heroNo].equipment[destinationGear].returnPrice = grabbedItemReturnPrice;
 							itemSelectGlow.localScale = new Vector3(1.4f, 1.4f, 1.4f);
 							itemSelectGlow.position = hit.transform.position + new Vector3(0f,0f,-0.3f);
 							for(int i = 0; i < conArrows.Length; i++){conArrows[i].enabled = false; if(i<portraitGreyout.Length)portraitGreyout[i].enabled = false;}
 							PlaySound(1);//other validations:  reverse references for swapping weapon sprites
 							// Equipment slot 0 holds the weapon, and a change there updates the
 							// hero's weapon sprite.
-							if(destinationGear==0){updateSpriteWeapon(currentSlot);}
+							if(destinationGear==0){updateSpriteWeapon(heroNo);}
 							selectedGearSlot = destinationGear;
 							updateStats(DB.compileStats(DB.activeParty[selectedHeroSlot]), false);
 						}else if(grabbedGear != -1 && destinationInv != -1){
-							DB.heroes.heroes[currentSlot].equipment[grabbedGear].id = DB.inventory[destinationInv].id;
-							DB.heroes.heroes[currentSlot].equipment[grabbedGear].rank = DB.inventory[destinationInv].rank;
-							DB.heroes.heroes[currentSlot].equipment[grabbedGear].returnPrice = DB.inventory[destinationInv].returnPrice;
+							DB.heroes.heroes[heroNo].equipment[grabbedGear].id = DB.inventory[destinationInv].id;
+							DB.heroes.heroes[heroNo].equipment[grabbedGear].rank = DB.inventory[destinationInv].rank;
+							DB.heroes.heroes[heroNo].equipment[grabbedGear].returnPrice = DB.inventory[destinationInv].returnPrice;
 							DB.inventory[destinationInv].id = grabbedItemID;
 							DB.inventory[destinationInv].rank = grabbedItemRank;
 							DB.inventory[destinationInv].returnPrice = grabbedItemReturnPrice;
@@ -867,18 +867,18 @@ public partial class MainMenu : Photon.MonoBehaviour{
 							itemSelectGlow.position = hit.transform.position + new Vector3(0f,0f,-0.3f);
 							PlaySound(1);
 							//other validations:  reverse references for swapping weapon sprites
-							if(grabbedGear==0){updateSpriteWeapon(currentSlot);}
+							if(grabbedGear==0){updateSpriteWeapon(heroNo);}
 							selectedBagSlot = destinationInv;
 							updateStats(DB.compileStats(DB.activeParty[selectedHeroSlot]), false);
 							grabbedGear = -1;
 							updateDescription((int)grabbedItemID, grabbedItemRank, -1);
 						}else if(grabbedGear != -1 && destinationGear != -1){
-							DB.heroes.heroes[currentSlot].equipment[grabbedGear].id = DB.heroes.heroes[currentSlot].equipment[destinationGear].id;
-							DB.heroes.heroes[currentSlot].equipment[grabbedGear].rank = DB.heroes.heroes[currentSlot].equipment[destinationGear].rank;
-							DB.heroes.heroes[currentSlot].equipment[grabbedGear].returnPrice = DB.heroes.heroes[currentSlot].equipment[destinationGear].returnPrice;
-							DB.heroes.heroes[currentSlot].equipment[destinationGear].id = grabbedItemID;
-							DB.heroes.heroes[currentSlot].equipment[destinationGear].rank = grabbedItemRank;
-							DB.heroes.heroes[currentSlot].equipment[destinationGear].returnPrice = grabbedItemReturnPrice;
+							DB.heroes.heroes[heroNo].equipment[grabbedGear].id = DB.heroes.heroes[heroNo].equipment[destinationGear].id;
+							DB.heroes.heroes[heroNo].equipment[grabbedGear].rank = DB.heroes.heroes[heroNo].equipment[destinationGear].rank;
+							DB.heroes.heroes[heroNo].equipment[grabbedGear].returnPrice = DB.heroes.heroes[heroNo].equipment[destinationGear].returnPrice;
+							DB.heroes.heroes[heroNo].equipment[destinationGear].id = grabbedItemID;
+							DB.heroes.heroes[heroNo].equipment[destinationGear].rank = grabbedItemRank;
+							DB.heroes.heroes[heroNo].equipment[destinationGear].returnPrice = grabbedItemReturnPrice;
 							selectedGearSlot = destinationGear;
 							itemSelectGlow.localScale = new Vector3(1.4f, 1.4f, 1.4f);
 							itemSelectGlow.position = hit.transform.position + new Vector3(0f,0f,-0.3f);
@@ -904,20 +904,20 @@ public partial class MainMenu : Photon.MonoBehaviour{
 								updateDescription((int)newid, 0, -1);
 								priceDisplay.show = false; legendaryPriceDisplay.show = false;
 							}else{
-								int tempCost = calculatePrice((int)grabbedItemID, grabbedItemRank, false);
+								int cost = calculatePrice((int)grabbedItemID, grabbedItemRank, false);
 								// A merchant item that has a set price (for example, one the
 								// player sold) costs that amount, and the bag copy's returnPrice
 								// is cleared to -1. A normally priced purchase records its cost as
 								// the future resale value.
 								if(grabbedItemReturnPrice > -1){
-									tempCost = grabbedItemReturnPrice;
+									cost = grabbedItemReturnPrice;
 									DB.inventory[destinationInv].returnPrice = -1;
 								}else{
-									DB.inventory[destinationInv].returnPrice = tempCost;
+									DB.inventory[destinationInv].returnPrice = cost;
 								}
 								DB.inventory[destinationInv].id = grabbedItemID;
 								DB.inventory[destinationInv].rank = grabbedItemRank;
-								DB.gold -= tempCost;
+								DB.gold -= cost;
 								PlaySound(3);
 							}
 							itemSelectGlow.localScale = new Vector3(1.4f, 1.4f, 1.4f);
@@ -933,9 +933,9 @@ public partial class MainMenu : Photon.MonoBehaviour{
 							itemSelectGlow.position = inventoryIcons[grabbedInv].transform.position + new Vector3(0f,0f,-0.3f);
 							selectedBagSlot = grabbedInv;
 						}else if(grabbedGear != -1){//invalid put back on gear:
-							DB.heroes.heroes[currentSlot].equipment[grabbedGear].id = grabbedItemID;
-							DB.heroes.heroes[currentSlot].equipment[grabbedGear].rank = grabbedItemRank;
-							DB.heroes.heroes[currentSlot].equipment[grabbedGear].returnPrice = grabbedItemReturnPrice;
+							DB.heroes.heroes[heroNo].equipment[grabbedGear].id = grabbedItemID;
+							DB.heroes.heroes[heroNo].equipment[grabbedGear].rank = grabbedItemRank;
+							DB.heroes.heroes[heroNo].equipment[grabbedGear].returnPrice = grabbedItemReturnPrice;
 							itemSelectGlow.localScale = new Vector3(1.4f, 1.4f, 1.4f);
 							itemSelectGlow.position = gearIcons[grabbedGear].transform.position + new Vector3(0f,0f,-0.3f);
 							selectedGearSlot = grabbedGear;
@@ -959,10 +959,10 @@ public partial class MainMenu : Photon.MonoBehaviour{
 						itemSelectGlow.position = inventoryIcons[grabbedInv].transform.position + new Vector3(0f,0f,-0.3f);
 						selectedBagSlot = grabbedInv;
 					}else if(grabbedGear!=-1){//return to gear
-						int currentSlot = (int)DB.activeParty[selectedHeroSlot];
-						DB.heroes.heroes[currentSlot].equipment[grabbedGear].id = grabbedItemID;
-						DB.heroes.heroes[currentSlot].equipment[grabbedGear].rank = grabbedItemRank;
-						DB.heroes.heroes[currentSlot].equipment[grabbedGear].returnPrice = grabbedItemReturnPrice;
+						int heroNo = (int)DB.activeParty[selectedHeroSlot];
+						DB.heroes.heroes[heroNo].equipment[grabbedGear].id = grabbedItemID;
+						DB.heroes.heroes[heroNo].equipment[grabbedGear].rank = grabbedItemRank;
+						DB.heroes.heroes[heroNo].equipment[grabbedGear].returnPrice = grabbedItemReturnPrice;
 						itemSelectGlow.localScale = new Vector3(1.4f, 1.4f, 1.4f);
 						itemSelectGlow.position = gearIcons[grabbedGear].transform.position + new Vector3(0f,0f,-0.3f);
 						selectedGearSlot = grabbedGear;

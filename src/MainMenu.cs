@@ -277,10 +277,10 @@ public partial class MainMenu : Photon.MonoBehaviour
 	
     void Start()
 	{
-		GameObject temp = GameObject.Find("DATABASE");
-		if(temp!=null)
+		GameObject databaseObject = GameObject.Find("DATABASE");
+		if(databaseObject!=null)
 		{
-			DB = temp.GetComponent<Database>();
+			DB = databaseObject.GetComponent<Database>();
 		}
 		// A textSpeed setting of 0 selects the readable speed of 100. Any other value uses 10000,
 		// which prints text almost at once.
@@ -344,7 +344,7 @@ public partial class MainMenu : Photon.MonoBehaviour
 		
 		// Wide screens have room for the currency bar. For example, 1920x1080 gives 1.78, which
 		// passes, while 1024x768 gives 1.33, which does not.
-		if(((float)Screen.width/(float)Screen.height) > 1.6f)
+		if((float)Screen.width/Screen.height > 1.6f)
 		{
 			topCurrencyAlwaysShown = true;
 		}
@@ -408,25 +408,25 @@ public partial class MainMenu : Photon.MonoBehaviour
 
 	void linkQuests()
 	{
-		int tempPin;
+		int pinIndex;
 		int level;
 		// Only zones 0 to 5 get pins. Each quest's map index chooses the pin.
 		for(int zoneCounter = 0; zoneCounter < 6; zoneCounter++)
 		{
 			for(int i=0; i<DB.zones.zones[zoneCounter].generatedQuests.Length; i++)
 			{
-				int mapCount = DB.zones.zones[zoneCounter].generatedQuests[i].map;
-				tempPin = DB.zones.zones[zoneCounter].maps[mapCount].questPin;
+				int mapIndex = DB.zones.zones[zoneCounter].generatedQuests[i].map;
+				pinIndex = DB.zones.zones[zoneCounter].maps[mapIndex].questPin;
 				level = DB.zones.zones[zoneCounter].generatedQuests[i].level;
 				// Arena quests always use icon 6; other quests use their reward value as the icon
 				// index.
-				if(DB.zones.zones[zoneCounter].generatedQuests[i].arena == true)
+				if(DB.zones.zones[zoneCounter].generatedQuests[i].arena)
 				{
-					questPins[tempPin].activate(level,zoneCounter,i,questIcons[6],DB.zones.zones[zoneCounter].generatedQuests[i].boss,DB.zones.zones[zoneCounter].generatedQuests[i].arena);
+					questPins[pinIndex].activate(level,zoneCounter,i,questIcons[6],DB.zones.zones[zoneCounter].generatedQuests[i].boss,DB.zones.zones[zoneCounter].generatedQuests[i].arena);
 				}
 				else
 				{
-					questPins[tempPin].activate(level,zoneCounter,i,questIcons[(int)DB.zones.zones[zoneCounter].generatedQuests[i].reward],DB.zones.zones[zoneCounter].generatedQuests[i].boss,DB.zones.zones[zoneCounter].generatedQuests[i].arena);
+					questPins[pinIndex].activate(level,zoneCounter,i,questIcons[(int)DB.zones.zones[zoneCounter].generatedQuests[i].reward],DB.zones.zones[zoneCounter].generatedQuests[i].boss,DB.zones.zones[zoneCounter].generatedQuests[i].arena);
 				}
 			}
 			
@@ -510,22 +510,22 @@ public partial class MainMenu : Photon.MonoBehaviour
 			}
 		}
 		
-		int temp = 0;
+		int touchesDown = 0;
 		if(Application.platform == RuntimePlatform.WindowsPlayer || Application.platform == RuntimePlatform.OSXEditor)
 		{
 			if(Input.GetMouseButton(0))
 			{
-				temp = 1;
+				touchesDown = 1;
 			}
 		}
 		else
 		{
-			temp = Input.touchCount;
+			touchesDown = Input.touchCount;
 		}
 		
 		// Acts only on the frame a touch starts, so one press moves the tutorial one step. The
 		// flag is cleared only when every finger has lifted.
-		if(temp > 0 && !fingerAlreadyDown)
+		if(touchesDown > 0 && !fingerAlreadyDown)
 		{
 			fingerAlreadyDown = true;
 			// Swallows exactly one tap when set, before any step can advance.
@@ -672,7 +672,7 @@ public partial class MainMenu : Photon.MonoBehaviour
 				menuMode = 0;
 			}
 		}
-		else if(temp == 0)
+		else if(touchesDown == 0)
 		{
 			fingerAlreadyDown = false;
 		}
@@ -738,17 +738,17 @@ public partial class MainMenu : Photon.MonoBehaviour
 		if(Input.GetKeyDown("l"))
 		{
 			int zoneToGoTo = 6, slotToGoTo = 0;
-			int pullporanitytest = 0; //search for the first non-used pull slot
+			int pullToSelect = 0; //search for the first non-used pull slot
 			for (int i = 0; i < DB.zones.zones[zoneToGoTo].generatedQuests[slotToGoTo].pulls.Length; i++)
 			{
 				if(DB.zones.zones[zoneToGoTo].generatedQuests[slotToGoTo].pulls [i] == -1)
 				{
-					pullporanitytest = i;
+					pullToSelect = i;
 					break;
 				}
 			}
 			photonView.RPC("StartQuest",PhotonTargets.All,new object[]{zoneToGoTo,slotToGoTo,
-				DB.zones.zones[zoneToGoTo].generatedQuests[slotToGoTo].level, false,pullporanitytest, false});
+				DB.zones.zones[zoneToGoTo].generatedQuests[slotToGoTo].level, false,pullToSelect, false});
 		}
 		
 		for(int i=0; i<UISliders.Length; i++)
@@ -871,7 +871,7 @@ public partial class MainMenu : Photon.MonoBehaviour
 	void waitForLoadedSignal()
 	{
 		// Every client broadcasts MenuReadyUp once, so the count reaches the room size once
-		// everyone has loaded this scene. Nothing shown resets allPlayersLoaded, so later joiners
+		// everyone has loaded this scene. Nothing resets allPlayersLoaded, so later joiners
 		// don't re-gate it.
 		if(loadedPlayers >= PhotonNetwork.playerList.Length)
 		{
