@@ -211,7 +211,7 @@ public partial class MainMenu : Photon.MonoBehaviour {
 						descriptionBody.text = oldDescriptionBody+"\n";
 						descriptionBodyHead++;
 						// A newline is prefixed to the trinket details for every wrap in the body.
-						// This seems to keep the two fields lined up vertically; the details are
+						// This keeps the two fields lined up vertically; the details are
 						// reset whenever the description changes.
 						trinketDetailsTarget = "\n"+trinketDetailsTarget;
 					} else {
@@ -601,13 +601,13 @@ public partial class MainMenu : Photon.MonoBehaviour {
 		if (DB.items.items[whichItem].itemType != ItemType.trinket){
 			price = DB.items.priceTiers[DB.items.items[whichItem].tier-1];
 			// The result is truncated toward zero, not rounded.
-			price = (int)((float)price*multiplier*(1f+(0.3f*whatRank)));
+			price = (int)(price*multiplier*(1f+(0.3f*whatRank)));
 		} else {
 			price = DB.items.priceTiers[Mathf.Clamp(whatRank, 0,7)];
 			if (whatRank > 7){
-				price = (int)((float)price*multiplier*(1f+(0.3f*((float)whatRank-7f))));
+				price = (int)(price*multiplier*(1f+(0.3f*(whatRank-7f))));
 			} else {
-				price = (int)((float)price*multiplier);
+				price = (int)(price*multiplier);
 			}
 		}
 		return price;
@@ -631,11 +631,11 @@ public partial class MainMenu : Photon.MonoBehaviour {
 	int calculateUpgradePrice(int whichItem, int whatRank){
 		int price = 0;
 		if (DB.items.items[whichItem].itemType != ItemType.trinket){
-			int uu = DB.items.items[whichItem].tier-1+whatRank;
-			if (uu >= DB.items.upgradePriceTiers.Length){
-				uu = DB.items.upgradePriceTiers.Length-1;
+			int tierIndex = DB.items.items[whichItem].tier-1+whatRank;
+			if (tierIndex >= DB.items.upgradePriceTiers.Length){
+				tierIndex = DB.items.upgradePriceTiers.Length-1;
 			}
-			price = DB.items.upgradePriceTiers[uu];
+			price = DB.items.upgradePriceTiers[tierIndex];
 		} else {
 			if (whatRank >= DB.items.trinketUpgradePriceTiers.Length) {
 				whatRank = DB.items.trinketUpgradePriceTiers.Length-1;
@@ -679,10 +679,10 @@ public partial class MainMenu : Photon.MonoBehaviour {
 	}
 	void updateActiveSkills(){
 		int heroSelected = (int)DB.activeParty[selectedHeroSlot];
-		string skillName = DB.heroes.heroes[heroSelected].coreSkills[0].icon;
-		activeSkillIcons[0].sprite = Resources.Load<Sprite>("AbilityIcons/"+skillName);
-		skillName = DB.heroes.heroes[heroSelected].coreSkills[1].icon;
-		activeSkillIcons[1].sprite = Resources.Load<Sprite>("AbilityIcons/"+skillName);
+		string iconName = DB.heroes.heroes[heroSelected].coreSkills[0].icon;
+		activeSkillIcons[0].sprite = Resources.Load<Sprite>("AbilityIcons/"+iconName);
+		iconName = DB.heroes.heroes[heroSelected].coreSkills[1].icon;
+		activeSkillIcons[1].sprite = Resources.Load<Sprite>("AbilityIcons/"+iconName);
 		// The overlays show only on the next skill to learn: slot 1 at zero points, slot 2 at one
 		// point. Slot 2's icon stays locked until a point is spent.
 		if (DB.heroes.heroes[heroSelected].talentPoints == 0){
@@ -691,8 +691,8 @@ public partial class MainMenu : Photon.MonoBehaviour {
 			activeBlackout[0].enabled = false;
 		}
 		if (DB.heroes.heroes[heroSelected].talentPoints >= 1){
-			skillName = DB.heroes.heroes[heroSelected].coreSkills[2].icon;
-			activeSkillIcons[2].sprite = Resources.Load<Sprite>("AbilityIcons/"+skillName);
+			iconName = DB.heroes.heroes[heroSelected].coreSkills[2].icon;
+			activeSkillIcons[2].sprite = Resources.Load<Sprite>("AbilityIcons/"+iconName);
 		} else {
 			activeSkillIcons[2].sprite = Resources.Load<Sprite>("AbilityIcons/locked");
 		}
@@ -725,7 +725,7 @@ public partial class MainMenu : Photon.MonoBehaviour {
 		DB.skillPoints -= price;
 		DB.heroes.heroes[heroSelected].talentPoints++;
 		// At two points all active skills are learned. The selection glow is moved off screen and
-		// input is briefly ignored, presumably so the same click does not trigger anything else.
+		// input is ignored for half a second, so the same click does not trigger anything else.
 		if (DB.heroes.heroes[heroSelected].talentPoints == 2){
 			itemSelectGlow.position = new Vector3(-100f,0f,0f);
 			deadenInput = 0.5f;

@@ -130,8 +130,8 @@ public partial class MainMenu : Photon.MonoBehaviour
 				upgradeCrystal.enabled = true;
 				
 				//set upgrade button price
-				int upgraPrice = calculateUpgradePrice(theItemID, itemRank);
-				upgradePrice.text = upgraPrice.ToString();
+				int upgradeCost = calculateUpgradePrice(theItemID, itemRank);
+				upgradePrice.text = upgradeCost.ToString();
 				
 				//set upgrade title
 				upgradeTitle.text = DB.items.items[theItemID].itemName;
@@ -148,13 +148,13 @@ public partial class MainMenu : Photon.MonoBehaviour
 				// (6.9-4.6)/4.6 = 0.5 and a scale of 1 - 0.375 = 0.625. The scale is reset to 1
 				// first so the shrink never compounds across calls.
 				if (enchantTextWidth.bounds.size.x > 4.6) {
-					float tempE = (enchantTextWidth.bounds.size.x - 4.6f)/4.6f;
-					tempE = 1f - tempE * 0.75f;
-					enchantTitleScale.localScale *= tempE;
+					float titleScale = (enchantTextWidth.bounds.size.x - 4.6f)/4.6f;
+					titleScale = 1f - titleScale * 0.75f;
+					enchantTitleScale.localScale *= titleScale;
 				}
 
 				//active upgrade button
-				if (upgraPrice > DB.crystals) {
+				if (upgradeCost > DB.crystals) {
 					notEnoughCrystals.enabled = true;
 					upgradeButton.enabled = false;
 					upgradePrice.color = new Color(1f,0.2f,0.2f);
@@ -195,8 +195,8 @@ public partial class MainMenu : Photon.MonoBehaviour
 			// arrows and greyouts stay as the reset at the top left them, which is off.
 			if (grabbedGear == -1 && selectedGearSlot == -1) {
 				for (int i = 0; i < 4; i++) {
-					bool yesConA = false;
-					bool yesConB = false;
+					bool anyStatUp = false;
+					bool anyStatDown = false;
 					bool noPerms = false;
 					
 					if (DB.activeParty[i] != heroID.empty) {
@@ -214,159 +214,159 @@ public partial class MainMenu : Photon.MonoBehaviour
 							}
 							
 							if (canEquip) {
-								int htheq = (int)DB.heroes.heroes[(int)DB.activeParty[i]].equipment[j].id;
-								int htheR = DB.heroes.heroes[(int)DB.activeParty[i]].equipment[j].rank;
+								int equippedID = (int)DB.heroes.heroes[(int)DB.activeParty[i]].equipment[j].id;
+								int equippedRank = DB.heroes.heroes[(int)DB.activeParty[i]].equipment[j].rank;
 								// If the matching slot holds nothing, the item counts as a pure
 								// upgrade. The down flag is cleared here, but a later slot can set
 								// it again.
-								if (htheq == (int)itemID.empty) {
-									yesConA = true;
-									yesConB = false;
+								if (equippedID == (int)itemID.empty) {
+									anyStatUp = true;
+									anyStatDown = false;
 								}
 								else {
 									//WP
-									if ((DB.items.items[htheq].baseStats.weaponPower + DB.items.items[htheq].bonusPerRank.weaponPower * htheR) > 
+									if ((DB.items.items[equippedID].baseStats.weaponPower + DB.items.items[equippedID].bonusPerRank.weaponPower * equippedRank) > 
 										(DB.items.items[theItemID].baseStats.weaponPower + DB.items.items[theItemID].bonusPerRank.weaponPower * itemRank)) {
-										yesConB = true;
+										anyStatDown = true;
 									}
-									else if ((DB.items.items[htheq].baseStats.weaponPower + DB.items.items[htheq].bonusPerRank.weaponPower * htheR) < 
+									else if ((DB.items.items[equippedID].baseStats.weaponPower + DB.items.items[equippedID].bonusPerRank.weaponPower * equippedRank) < 
 										(DB.items.items[theItemID].baseStats.weaponPower + DB.items.items[theItemID].bonusPerRank.weaponPower * itemRank)) {
-										yesConA = true;
+										anyStatUp = true;
 									}
 									//AP
-									if ((DB.items.items[htheq].baseStats.abilityPower + DB.items.items[htheq].bonusPerRank.abilityPower * htheR) > 
+									if ((DB.items.items[equippedID].baseStats.abilityPower + DB.items.items[equippedID].bonusPerRank.abilityPower * equippedRank) > 
 										(DB.items.items[theItemID].baseStats.abilityPower + DB.items.items[theItemID].bonusPerRank.abilityPower * itemRank)) {
-										yesConB = true;
+										anyStatDown = true;
 									}
-									else if ((DB.items.items[htheq].baseStats.abilityPower + DB.items.items[htheq].bonusPerRank.abilityPower * htheR) < 
+									else if ((DB.items.items[equippedID].baseStats.abilityPower + DB.items.items[equippedID].bonusPerRank.abilityPower * equippedRank) < 
 										(DB.items.items[theItemID].baseStats.abilityPower + DB.items.items[theItemID].bonusPerRank.abilityPower * itemRank)) {
-										yesConA = true;
+										anyStatUp = true;
 									}
 									//armor
-									if ((DB.items.items[htheq].baseStats.armor + DB.items.items[htheq].bonusPerRank.armor * htheR) > 
+									if ((DB.items.items[equippedID].baseStats.armor + DB.items.items[equippedID].bonusPerRank.armor * equippedRank) > 
 										(DB.items.items[theItemID].baseStats.armor + DB.items.items[theItemID].bonusPerRank.armor * itemRank)) {
-										yesConB = true;
+										anyStatDown = true;
 									}
-									else if ((DB.items.items[htheq].baseStats.armor + DB.items.items[htheq].bonusPerRank.armor * htheR) < 
+									else if ((DB.items.items[equippedID].baseStats.armor + DB.items.items[equippedID].bonusPerRank.armor * equippedRank) < 
 										(DB.items.items[theItemID].baseStats.armor + DB.items.items[theItemID].bonusPerRank.armor * itemRank)) {
-										yesConA = true;
+										anyStatUp = true;
 									}
 									//deflection
-									if ((DB.items.items[htheq].baseStats.deflection + DB.items.items[htheq].bonusPerRank.deflection * htheR) > 
+									if ((DB.items.items[equippedID].baseStats.deflection + DB.items.items[equippedID].bonusPerRank.deflection * equippedRank) > 
 										(DB.items.items[theItemID].baseStats.deflection + DB.items.items[theItemID].bonusPerRank.deflection * itemRank)) {
-										yesConB = true;
+										anyStatDown = true;
 									}
-									else if ((DB.items.items[htheq].baseStats.deflection + DB.items.items[htheq].bonusPerRank.deflection * htheR) < 
+									else if ((DB.items.items[equippedID].baseStats.deflection + DB.items.items[equippedID].bonusPerRank.deflection * equippedRank) < 
 										(DB.items.items[theItemID].baseStats.deflection + DB.items.items[theItemID].bonusPerRank.deflection * itemRank)) {
-										yesConA = true;
+										anyStatUp = true;
 									}
 									//critchance
-									if ((DB.items.items[htheq].baseStats.critChance + DB.items.items[htheq].bonusPerRank.critChance * htheR) > 
+									if ((DB.items.items[equippedID].baseStats.critChance + DB.items.items[equippedID].bonusPerRank.critChance * equippedRank) > 
 										(DB.items.items[theItemID].baseStats.critChance + DB.items.items[theItemID].bonusPerRank.critChance * itemRank)) {
-										yesConB = true;
+										anyStatDown = true;
 									}
-									else if ((DB.items.items[htheq].baseStats.critChance + DB.items.items[htheq].bonusPerRank.critChance * htheR) < 
+									else if ((DB.items.items[equippedID].baseStats.critChance + DB.items.items[equippedID].bonusPerRank.critChance * equippedRank) < 
 										(DB.items.items[theItemID].baseStats.critChance + DB.items.items[theItemID].bonusPerRank.critChance * itemRank)) {
-										yesConA = true;
+										anyStatUp = true;
 									}
 									//critpower
-									if ((DB.items.items[htheq].baseStats.critPower + DB.items.items[htheq].bonusPerRank.critPower * htheR) > 
+									if ((DB.items.items[equippedID].baseStats.critPower + DB.items.items[equippedID].bonusPerRank.critPower * equippedRank) > 
 										(DB.items.items[theItemID].baseStats.critPower + DB.items.items[theItemID].bonusPerRank.critPower * itemRank)) {
-										yesConB = true;
+										anyStatDown = true;
 									}
-									else if ((DB.items.items[htheq].baseStats.critPower + DB.items.items[htheq].bonusPerRank.critPower * htheR) < 
+									else if ((DB.items.items[equippedID].baseStats.critPower + DB.items.items[equippedID].bonusPerRank.critPower * equippedRank) < 
 										(DB.items.items[theItemID].baseStats.critPower + DB.items.items[theItemID].bonusPerRank.critPower * itemRank)) {
-										yesConA = true;
+										anyStatUp = true;
 									}
 									//haste
-									if ((DB.items.items[htheq].baseStats.haste + DB.items.items[htheq].bonusPerRank.haste * htheR) > 
+									if ((DB.items.items[equippedID].baseStats.haste + DB.items.items[equippedID].bonusPerRank.haste * equippedRank) > 
 										(DB.items.items[theItemID].baseStats.haste + DB.items.items[theItemID].bonusPerRank.haste * itemRank)) {
-										yesConB = true;
+										anyStatDown = true;
 									}
-									else if ((DB.items.items[htheq].baseStats.haste + DB.items.items[htheq].bonusPerRank.haste * htheR) < 
+									else if ((DB.items.items[equippedID].baseStats.haste + DB.items.items[equippedID].bonusPerRank.haste * equippedRank) < 
 										(DB.items.items[theItemID].baseStats.haste + DB.items.items[theItemID].bonusPerRank.haste * itemRank)) {
-										yesConA = true;
+										anyStatUp = true;
 									}
 									//skillhaste
-									if ((DB.items.items[htheq].baseStats.skillHaste + DB.items.items[htheq].bonusPerRank.skillHaste * htheR) > 
+									if ((DB.items.items[equippedID].baseStats.skillHaste + DB.items.items[equippedID].bonusPerRank.skillHaste * equippedRank) > 
 										(DB.items.items[theItemID].baseStats.skillHaste + DB.items.items[theItemID].bonusPerRank.skillHaste * itemRank)) {
-										yesConB = true;
+										anyStatDown = true;
 									}
-									else if ((DB.items.items[htheq].baseStats.skillHaste + DB.items.items[htheq].bonusPerRank.skillHaste * htheR) < 
+									else if ((DB.items.items[equippedID].baseStats.skillHaste + DB.items.items[equippedID].bonusPerRank.skillHaste * equippedRank) < 
 										(DB.items.items[theItemID].baseStats.skillHaste + DB.items.items[theItemID].bonusPerRank.skillHaste * itemRank)) {
-										yesConA = true;
+										anyStatUp = true;
 									}
 									//regen
-									if ((DB.items.items[htheq].baseStats.regen + DB.items.items[htheq].bonusPerRank.regen * htheR) > 
+									if ((DB.items.items[equippedID].baseStats.regen + DB.items.items[equippedID].bonusPerRank.regen * equippedRank) > 
 										(DB.items.items[theItemID].baseStats.regen + DB.items.items[theItemID].bonusPerRank.regen * itemRank)) {
-										yesConB = true;
+										anyStatDown = true;
 									}
-									else if ((DB.items.items[htheq].baseStats.regen + DB.items.items[htheq].bonusPerRank.regen * htheR) < 
+									else if ((DB.items.items[equippedID].baseStats.regen + DB.items.items[equippedID].bonusPerRank.regen * equippedRank) < 
 										(DB.items.items[theItemID].baseStats.regen + DB.items.items[theItemID].bonusPerRank.regen * itemRank)) {
-										yesConA = true;
+										anyStatUp = true;
 									}
 									//bonushealing
-									if ((DB.items.items[htheq].baseStats.bonusHealing + DB.items.items[htheq].bonusPerRank.bonusHealing * htheR) > 
+									if ((DB.items.items[equippedID].baseStats.bonusHealing + DB.items.items[equippedID].bonusPerRank.bonusHealing * equippedRank) > 
 										(DB.items.items[theItemID].baseStats.bonusHealing + DB.items.items[theItemID].bonusPerRank.bonusHealing * itemRank)) {
-										yesConB = true;
+										anyStatDown = true;
 									}
-									else if ((DB.items.items[htheq].baseStats.bonusHealing + DB.items.items[htheq].bonusPerRank.bonusHealing * htheR) < 
+									else if ((DB.items.items[equippedID].baseStats.bonusHealing + DB.items.items[equippedID].bonusPerRank.bonusHealing * equippedRank) < 
 										(DB.items.items[theItemID].baseStats.bonusHealing + DB.items.items[theItemID].bonusPerRank.bonusHealing * itemRank)) {
-										yesConA = true;
+										anyStatUp = true;
 									}
 									//nocooldownchance
-									if ((DB.items.items[htheq].baseStats.noCooldownChance + DB.items.items[htheq].bonusPerRank.noCooldownChance * htheR) > 
+									if ((DB.items.items[equippedID].baseStats.noCooldownChance + DB.items.items[equippedID].bonusPerRank.noCooldownChance * equippedRank) > 
 										(DB.items.items[theItemID].baseStats.noCooldownChance + DB.items.items[theItemID].bonusPerRank.noCooldownChance * itemRank)) {
-										yesConB = true;
+										anyStatDown = true;
 									}
-									else if ((DB.items.items[htheq].baseStats.noCooldownChance + DB.items.items[htheq].bonusPerRank.noCooldownChance * htheR) < 
+									else if ((DB.items.items[equippedID].baseStats.noCooldownChance + DB.items.items[equippedID].bonusPerRank.noCooldownChance * equippedRank) < 
 										(DB.items.items[theItemID].baseStats.noCooldownChance + DB.items.items[theItemID].bonusPerRank.noCooldownChance * itemRank)) {
-										yesConA = true;
+										anyStatUp = true;
 									}
 									//lifedrain
-									if ((DB.items.items[htheq].baseStats.lifeDrain + DB.items.items[htheq].bonusPerRank.lifeDrain * htheR) > 
+									if ((DB.items.items[equippedID].baseStats.lifeDrain + DB.items.items[equippedID].bonusPerRank.lifeDrain * equippedRank) > 
 										(DB.items.items[theItemID].baseStats.lifeDrain + DB.items.items[theItemID].bonusPerRank.lifeDrain * itemRank)) {
-										yesConB = true;
+										anyStatDown = true;
 									}
-									else if ((DB.items.items[htheq].baseStats.lifeDrain + DB.items.items[htheq].bonusPerRank.lifeDrain * htheR) < 
+									else if ((DB.items.items[equippedID].baseStats.lifeDrain + DB.items.items[equippedID].bonusPerRank.lifeDrain * equippedRank) < 
 										(DB.items.items[theItemID].baseStats.lifeDrain + DB.items.items[theItemID].bonusPerRank.lifeDrain * itemRank)) {
-										yesConA = true;
+										anyStatUp = true;
 									}
 									//movespeed
-									if ((DB.items.items[htheq].baseStats.moveSpeed + DB.items.items[htheq].bonusPerRank.moveSpeed * htheR) > 
+									if ((DB.items.items[equippedID].baseStats.moveSpeed + DB.items.items[equippedID].bonusPerRank.moveSpeed * equippedRank) > 
 										(DB.items.items[theItemID].baseStats.moveSpeed + DB.items.items[theItemID].bonusPerRank.moveSpeed * itemRank)) {
-										yesConB = true;
+										anyStatDown = true;
 									}
-									else if ((DB.items.items[htheq].baseStats.moveSpeed + DB.items.items[htheq].bonusPerRank.moveSpeed * htheR) < 
+									else if ((DB.items.items[equippedID].baseStats.moveSpeed + DB.items.items[equippedID].bonusPerRank.moveSpeed * equippedRank) < 
 										(DB.items.items[theItemID].baseStats.moveSpeed + DB.items.items[theItemID].bonusPerRank.moveSpeed * itemRank)) {
-										yesConA = true;
+										anyStatUp = true;
 									}
 									//bonusxp
-									if ((DB.items.items[htheq].baseStats.bonusXP + DB.items.items[htheq].bonusPerRank.bonusXP * htheR) > 
+									if ((DB.items.items[equippedID].baseStats.bonusXP + DB.items.items[equippedID].bonusPerRank.bonusXP * equippedRank) > 
 										(DB.items.items[theItemID].baseStats.bonusXP + DB.items.items[theItemID].bonusPerRank.bonusXP * itemRank)) {
-										yesConB = true;
+										anyStatDown = true;
 									}
-									else if ((DB.items.items[htheq].baseStats.bonusXP + DB.items.items[htheq].bonusPerRank.bonusXP * htheR) < 
+									else if ((DB.items.items[equippedID].baseStats.bonusXP + DB.items.items[equippedID].bonusPerRank.bonusXP * equippedRank) < 
 										(DB.items.items[theItemID].baseStats.bonusXP + DB.items.items[theItemID].bonusPerRank.bonusXP * itemRank)) {
-										yesConA = true;
+										anyStatUp = true;
 									}
 									//bonusGold
-									if ((DB.items.items[htheq].baseStats.bonusGold + DB.items.items[htheq].bonusPerRank.bonusGold * htheR) > 
+									if ((DB.items.items[equippedID].baseStats.bonusGold + DB.items.items[equippedID].bonusPerRank.bonusGold * equippedRank) > 
 										(DB.items.items[theItemID].baseStats.bonusGold + DB.items.items[theItemID].bonusPerRank.bonusGold * itemRank)) {
-										yesConB = true;
+										anyStatDown = true;
 									}
-									else if ((DB.items.items[htheq].baseStats.bonusGold + DB.items.items[htheq].bonusPerRank.bonusGold * htheR) < 
+									else if ((DB.items.items[equippedID].baseStats.bonusGold + DB.items.items[equippedID].bonusPerRank.bonusGold * equippedRank) < 
 										(DB.items.items[theItemID].baseStats.bonusGold + DB.items.items[theItemID].bonusPerRank.bonusGold * itemRank)) {
-										yesConA = true;
+										anyStatUp = true;
 									}
 									//maxHealth
-									if ((DB.items.items[htheq].baseStats.maxHealth + DB.items.items[htheq].bonusPerRank.maxHealth * htheR) > 
+									if ((DB.items.items[equippedID].baseStats.maxHealth + DB.items.items[equippedID].bonusPerRank.maxHealth * equippedRank) > 
 										(DB.items.items[theItemID].baseStats.maxHealth + DB.items.items[theItemID].bonusPerRank.maxHealth * itemRank)) {
-										yesConB = true;
+										anyStatDown = true;
 									}
-									else if ((DB.items.items[htheq].baseStats.maxHealth + DB.items.items[htheq].bonusPerRank.maxHealth * htheR) < 
+									else if ((DB.items.items[equippedID].baseStats.maxHealth + DB.items.items[equippedID].bonusPerRank.maxHealth * equippedRank) < 
 										(DB.items.items[theItemID].baseStats.maxHealth + DB.items.items[theItemID].bonusPerRank.maxHealth * itemRank)) {
-										yesConA = true;
+										anyStatUp = true;
 									}
 
 								}
@@ -377,13 +377,13 @@ public partial class MainMenu : Photon.MonoBehaviour
 					// Arrows come in pairs per hero: index i*2 is the up arrow and i*2+1 the down
 					// arrow. conArrows therefore needs at least 8 entries and portraitGreyout at
 					// least 4.
-					if (yesConA) {
+					if (anyStatUp) {
 						conArrows[i*2].enabled = true;
 					}
 					else {
 						conArrows[i*2].enabled = false;
 					}
-					if (yesConB) {
+					if (anyStatDown) {
 						conArrows[i*2+1].enabled = true;
 					}
 					else {
@@ -471,88 +471,88 @@ public partial class MainMenu : Photon.MonoBehaviour
 				}
 				
 				//stat icons under the description
-				int i2 = 0;
+				int iconSlot = 0;
 				if (DB.items.items[theItemID].baseStats.weaponPower > 0) {
-					descriptionIcons[i2].enabled = true;
-					descriptionIcons[i2].sprite = statDefinitions[0].mySprite;
-					i2++;
+					descriptionIcons[iconSlot].enabled = true;
+					descriptionIcons[iconSlot].sprite = statDefinitions[0].mySprite;
+					iconSlot++;
 				}
 				if (DB.items.items[theItemID].baseStats.armor > 0) {
-					descriptionIcons[i2].enabled = true;
-					descriptionIcons[i2].sprite = statDefinitions[1].mySprite;
-					i2++;
+					descriptionIcons[iconSlot].enabled = true;
+					descriptionIcons[iconSlot].sprite = statDefinitions[1].mySprite;
+					iconSlot++;
 				}
 				if (DB.items.items[theItemID].baseStats.maxHealth > 0) {
-					descriptionIcons[i2].enabled = true;
-					descriptionIcons[i2].sprite = statDefinitions[2].mySprite;
-					i2++;
+					descriptionIcons[iconSlot].enabled = true;
+					descriptionIcons[iconSlot].sprite = statDefinitions[2].mySprite;
+					iconSlot++;
 				}
 				if (DB.items.items[theItemID].baseStats.deflection > 0) {
-					descriptionIcons[i2].enabled = true;
-					descriptionIcons[i2].sprite = statDefinitions[3].mySprite;
-					i2++;
+					descriptionIcons[iconSlot].enabled = true;
+					descriptionIcons[iconSlot].sprite = statDefinitions[3].mySprite;
+					iconSlot++;
 				}
 				if (DB.items.items[theItemID].baseStats.critChance > 0) {
-					descriptionIcons[i2].enabled = true;
-					descriptionIcons[i2].sprite = statDefinitions[4].mySprite;
-					i2++;
+					descriptionIcons[iconSlot].enabled = true;
+					descriptionIcons[iconSlot].sprite = statDefinitions[4].mySprite;
+					iconSlot++;
 				}
 				if (DB.items.items[theItemID].baseStats.critPower > 0) {
-					descriptionIcons[i2].enabled = true;
-					descriptionIcons[i2].sprite = statDefinitions[5].mySprite;
-					i2++;
+					descriptionIcons[iconSlot].enabled = true;
+					descriptionIcons[iconSlot].sprite = statDefinitions[5].mySprite;
+					iconSlot++;
 				}
 				if (DB.items.items[theItemID].baseStats.haste > 0) {
-					descriptionIcons[i2].enabled = true;
-					descriptionIcons[i2].sprite = statDefinitions[6].mySprite;
-					i2++;
+					descriptionIcons[iconSlot].enabled = true;
+					descriptionIcons[iconSlot].sprite = statDefinitions[6].mySprite;
+					iconSlot++;
 				}
 				if (DB.items.items[theItemID].baseStats.skillHaste > 0) {
-					descriptionIcons[i2].enabled = true;
-					descriptionIcons[i2].sprite = statDefinitions[7].mySprite;
-					i2++;
+					descriptionIcons[iconSlot].enabled = true;
+					descriptionIcons[iconSlot].sprite = statDefinitions[7].mySprite;
+					iconSlot++;
 				}
 				if (DB.items.items[theItemID].baseStats.abilityPower > 0) {
 					// Ability power uses definition 15 even though it sits between skill haste and
 					// regen in this order.
-					descriptionIcons[i2].enabled = true;
-					descriptionIcons[i2].sprite = statDefinitions[15].mySprite;
-					i2++;
+					descriptionIcons[iconSlot].enabled = true;
+					descriptionIcons[iconSlot].sprite = statDefinitions[15].mySprite;
+					iconSlot++;
 				}
 				if (DB.items.items[theItemID].baseStats.regen > 0) {
-					descriptionIcons[i2].enabled = true;
-					descriptionIcons[i2].sprite = statDefinitions[8].mySprite;
-					i2++;
+					descriptionIcons[iconSlot].enabled = true;
+					descriptionIcons[iconSlot].sprite = statDefinitions[8].mySprite;
+					iconSlot++;
 				}
 				if (DB.items.items[theItemID].baseStats.bonusHealing > 0) {
-					descriptionIcons[i2].enabled = true;
-					descriptionIcons[i2].sprite = statDefinitions[9].mySprite;
-					i2++;
+					descriptionIcons[iconSlot].enabled = true;
+					descriptionIcons[iconSlot].sprite = statDefinitions[9].mySprite;
+					iconSlot++;
 				}
 				if (DB.items.items[theItemID].baseStats.noCooldownChance > 0) {
-					descriptionIcons[i2].enabled = true;
-					descriptionIcons[i2].sprite = statDefinitions[10].mySprite;
-					i2++;
+					descriptionIcons[iconSlot].enabled = true;
+					descriptionIcons[iconSlot].sprite = statDefinitions[10].mySprite;
+					iconSlot++;
 				}
 				if (DB.items.items[theItemID].baseStats.lifeDrain > 0) {
-					descriptionIcons[i2].enabled = true;
-					descriptionIcons[i2].sprite = statDefinitions[11].mySprite;
-					i2++;
+					descriptionIcons[iconSlot].enabled = true;
+					descriptionIcons[iconSlot].sprite = statDefinitions[11].mySprite;
+					iconSlot++;
 				}
 				if (DB.items.items[theItemID].baseStats.moveSpeed > 0) {
-					descriptionIcons[i2].enabled = true;
-					descriptionIcons[i2].sprite = statDefinitions[12].mySprite;
-					i2++;
+					descriptionIcons[iconSlot].enabled = true;
+					descriptionIcons[iconSlot].sprite = statDefinitions[12].mySprite;
+					iconSlot++;
 				}
 				if (DB.items.items[theItemID].baseStats.bonusXP > 0) {
-					descriptionIcons[i2].enabled = true;
-					descriptionIcons[i2].sprite = statDefinitions[13].mySprite;
-					i2++;
+					descriptionIcons[iconSlot].enabled = true;
+					descriptionIcons[iconSlot].sprite = statDefinitions[13].mySprite;
+					iconSlot++;
 				}
 				if (DB.items.items[theItemID].baseStats.bonusGold > 0) {
-					descriptionIcons[i2].enabled = true;
-					descriptionIcons[i2].sprite = statDefinitions[14].mySprite;
-					i2++;
+					descriptionIcons[iconSlot].enabled = true;
+					descriptionIcons[iconSlot].sprite = statDefinitions[14].mySprite;
+					iconSlot++;
 				}
 			}
 		}
@@ -567,130 +567,130 @@ public partial class MainMenu : Photon.MonoBehaviour
 	string trinketDetailString(int theItemID, int itemRank) {
 		// The string starts as this prefix, and a stat adds a "/" only once something follows the
 		// prefix. If no stat is positive, the result is "\n\n()".
-		string trinketDetailsTarget = "\n\n(";
-		StatPack tStat = new StatPack();
-		tStat.weaponPower = DB.items.items[theItemID].baseStats.weaponPower + DB.items.items[theItemID].bonusPerRank.weaponPower * itemRank;
-		tStat.abilityPower = DB.items.items[theItemID].baseStats.abilityPower + DB.items.items[theItemID].bonusPerRank.abilityPower * itemRank;
-		tStat.armor = DB.items.items[theItemID].baseStats.armor + DB.items.items[theItemID].bonusPerRank.armor * itemRank;
-		tStat.deflection = DB.items.items[theItemID].baseStats.deflection + DB.items.items[theItemID].bonusPerRank.deflection * itemRank;
-		tStat.critChance = DB.items.items[theItemID].baseStats.critChance + DB.items.items[theItemID].bonusPerRank.critChance * itemRank;
-		tStat.critPower = DB.items.items[theItemID].baseStats.critPower + DB.items.items[theItemID].bonusPerRank.critPower * itemRank;
-		tStat.haste = DB.items.items[theItemID].baseStats.haste + DB.items.items[theItemID].bonusPerRank.haste * itemRank;
-		tStat.skillHaste = DB.items.items[theItemID].baseStats.skillHaste + DB.items.items[theItemID].bonusPerRank.skillHaste * itemRank;
-		tStat.regen = DB.items.items[theItemID].baseStats.regen + DB.items.items[theItemID].bonusPerRank.regen * itemRank;
-		tStat.bonusHealing = DB.items.items[theItemID].baseStats.bonusHealing + DB.items.items[theItemID].bonusPerRank.bonusHealing * itemRank;
-		tStat.bonusXP = DB.items.items[theItemID].baseStats.bonusXP + DB.items.items[theItemID].bonusPerRank.bonusXP * itemRank;
-		tStat.bonusGold = DB.items.items[theItemID].baseStats.bonusGold + DB.items.items[theItemID].bonusPerRank.bonusGold * itemRank;
-		tStat.moveSpeed = DB.items.items[theItemID].baseStats.moveSpeed + DB.items.items[theItemID].bonusPerRank.moveSpeed * itemRank;
-		tStat.lifeDrain = DB.items.items[theItemID].baseStats.lifeDrain + DB.items.items[theItemID].bonusPerRank.lifeDrain * itemRank;
-		tStat.maxHealth = DB.items.items[theItemID].baseStats.maxHealth + DB.items.items[theItemID].bonusPerRank.maxHealth * itemRank;
-		tStat.noCooldownChance = DB.items.items[theItemID].baseStats.noCooldownChance + DB.items.items[theItemID].bonusPerRank.noCooldownChance * itemRank;
-		if (tStat.bonusGold > 0) {
-			if (trinketDetailsTarget != "\n\n(") {
-				trinketDetailsTarget += "/";
+		string details = "\n\n(";
+		StatPack itemStats = new StatPack();
+		itemStats.weaponPower = DB.items.items[theItemID].baseStats.weaponPower + DB.items.items[theItemID].bonusPerRank.weaponPower * itemRank;
+		itemStats.abilityPower = DB.items.items[theItemID].baseStats.abilityPower + DB.items.items[theItemID].bonusPerRank.abilityPower * itemRank;
+		itemStats.armor = DB.items.items[theItemID].baseStats.armor + DB.items.items[theItemID].bonusPerRank.armor * itemRank;
+		itemStats.deflection = DB.items.items[theItemID].baseStats.deflection + DB.items.items[theItemID].bonusPerRank.deflection * itemRank;
+		itemStats.critChance = DB.items.items[theItemID].baseStats.critChance + DB.items.items[theItemID].bonusPerRank.critChance * itemRank;
+		itemStats.critPower = DB.items.items[theItemID].baseStats.critPower + DB.items.items[theItemID].bonusPerRank.critPower * itemRank;
+		itemStats.haste = DB.items.items[theItemID].baseStats.haste + DB.items.items[theItemID].bonusPerRank.haste * itemRank;
+		itemStats.skillHaste = DB.items.items[theItemID].baseStats.skillHaste + DB.items.items[theItemID].bonusPerRank.skillHaste * itemRank;
+		itemStats.regen = DB.items.items[theItemID].baseStats.regen + DB.items.items[theItemID].bonusPerRank.regen * itemRank;
+		itemStats.bonusHealing = DB.items.items[theItemID].baseStats.bonusHealing + DB.items.items[theItemID].bonusPerRank.bonusHealing * itemRank;
+		itemStats.bonusXP = DB.items.items[theItemID].baseStats.bonusXP + DB.items.items[theItemID].bonusPerRank.bonusXP * itemRank;
+		itemStats.bonusGold = DB.items.items[theItemID].baseStats.bonusGold + DB.items.items[theItemID].bonusPerRank.bonusGold * itemRank;
+		itemStats.moveSpeed = DB.items.items[theItemID].baseStats.moveSpeed + DB.items.items[theItemID].bonusPerRank.moveSpeed * itemRank;
+		itemStats.lifeDrain = DB.items.items[theItemID].baseStats.lifeDrain + DB.items.items[theItemID].bonusPerRank.lifeDrain * itemRank;
+		itemStats.maxHealth = DB.items.items[theItemID].baseStats.maxHealth + DB.items.items[theItemID].bonusPerRank.maxHealth * itemRank;
+		itemStats.noCooldownChance = DB.items.items[theItemID].baseStats.noCooldownChance + DB.items.items[theItemID].bonusPerRank.noCooldownChance * itemRank;
+		if (itemStats.bonusGold > 0) {
+			if (details != "\n\n(") {
+				details += "/";
 			}
 			// Fractional stats are scaled by 100 to show as percentages. For example, 0.15 shows
 			// as +15%.
-			trinketDetailsTarget += "+" + roundStat(tStat.bonusGold * 100f,false) + "% 财富";
+			details += "+" + roundStat(itemStats.bonusGold * 100f,false) + "% 财富";
 		}
-		if (tStat.bonusXP > 0) {
-			if (trinketDetailsTarget != "\n\n(") {
-				trinketDetailsTarget += "/";
+		if (itemStats.bonusXP > 0) {
+			if (details != "\n\n(") {
+				details += "/";
 			}
-			trinketDetailsTarget += "+" + roundStat(tStat.bonusXP * 100f,false) + "% 知识";
+			details += "+" + roundStat(itemStats.bonusXP * 100f,false) + "% 知识";
 		}
-		if (tStat.moveSpeed > 0) {
-			if (trinketDetailsTarget != "\n\n(") {
-				trinketDetailsTarget += "/";
+		if (itemStats.moveSpeed > 0) {
+			if (details != "\n\n(") {
+				details += "/";
 			}
-			trinketDetailsTarget += "+" + roundStat(tStat.moveSpeed * 100f,false) + "% 移速";
+			details += "+" + roundStat(itemStats.moveSpeed * 100f,false) + "% 移速";
 		}
-		if (tStat.lifeDrain > 0) {
-			if (trinketDetailsTarget != "\n\n(") {
-				trinketDetailsTarget += "/";
+		if (itemStats.lifeDrain > 0) {
+			if (details != "\n\n(") {
+				details += "/";
 			}
-			trinketDetailsTarget += "+" + roundStat(tStat.lifeDrain * 100f,false) + "% 吸血";
+			details += "+" + roundStat(itemStats.lifeDrain * 100f,false) + "% 吸血";
 		}
-		if (tStat.noCooldownChance > 0) {
-			if (trinketDetailsTarget != "\n\n(") {
-				trinketDetailsTarget += "/";
+		if (itemStats.noCooldownChance > 0) {
+			if (details != "\n\n(") {
+				details += "/";
 			}
 			// No-cooldown chance, crit chance and deflection are shown without the x100 scale, so
 			// they are treated as already being percentages.
-			trinketDetailsTarget += "+" + roundStat(tStat.noCooldownChance,false) + "% 倒带";
+			details += "+" + roundStat(itemStats.noCooldownChance,false) + "% 倒带";
 		}
-		if (tStat.bonusHealing > 0) {
-			if (trinketDetailsTarget != "\n\n(") {
-				trinketDetailsTarget += "/";
+		if (itemStats.bonusHealing > 0) {
+			if (details != "\n\n(") {
+				details += "/";
 			}
-			trinketDetailsTarget += "+" + roundStat(tStat.bonusHealing * 100f,false) + "% 治疗";
+			details += "+" + roundStat(itemStats.bonusHealing * 100f,false) + "% 治疗";
 		}
-		if (tStat.regen > 0) {
-			if (trinketDetailsTarget != "\n\n(") {
-				trinketDetailsTarget += "/";
+		if (itemStats.regen > 0) {
+			if (details != "\n\n(") {
+				details += "/";
 			}
 			// Regen, max health, armor and weapon power are flat values, and they pass true to
 			// roundStat instead of false.
-			trinketDetailsTarget += "+" + roundStat(tStat.regen,true) + " 恢复";
+			details += "+" + roundStat(itemStats.regen,true) + " 恢复";
 		}
-		if (tStat.abilityPower > 0) {
-			if (trinketDetailsTarget != "\n\n(") {
-				trinketDetailsTarget += "/";
+		if (itemStats.abilityPower > 0) {
+			if (details != "\n\n(") {
+				details += "/";
 			}
-			trinketDetailsTarget += "+" + roundStat(tStat.abilityPower *100f,false) + "% 技能能量";
+			details += "+" + roundStat(itemStats.abilityPower *100f,false) + "% 技能能量";
 		}
-		if (tStat.skillHaste > 0) {
-			if (trinketDetailsTarget != "\n\n(") {
-				trinketDetailsTarget += "/";
+		if (itemStats.skillHaste > 0) {
+			if (details != "\n\n(") {
+				details += "/";
 			}
-			trinketDetailsTarget += "+" + roundStat(tStat.skillHaste *100f,false) + "% 技能速度";
+			details += "+" + roundStat(itemStats.skillHaste *100f,false) + "% 技能速度";
 		}
-		if (tStat.haste > 0) {
-			if (trinketDetailsTarget != "\n\n(") {
-				trinketDetailsTarget += "/";
+		if (itemStats.haste > 0) {
+			if (details != "\n\n(") {
+				details += "/";
 			}
-			trinketDetailsTarget += "+" + roundStat(tStat.haste * 100f,false) + "% 急速";
+			details += "+" + roundStat(itemStats.haste * 100f,false) + "% 急速";
 		}
-		if (tStat.critPower > 0) {
-			if (trinketDetailsTarget != "\n\n(") {
-				trinketDetailsTarget += "/";
+		if (itemStats.critPower > 0) {
+			if (details != "\n\n(") {
+				details += "/";
 			}
-			trinketDetailsTarget += "+" + roundStat(tStat.critPower *100f,false) + "% 暴击能量";
+			details += "+" + roundStat(itemStats.critPower *100f,false) + "% 暴击能量";
 		}
-		if (tStat.critChance > 0) {
-			if (trinketDetailsTarget != "\n\n(") {
-				trinketDetailsTarget += "/";
+		if (itemStats.critChance > 0) {
+			if (details != "\n\n(") {
+				details += "/";
 			}
-			trinketDetailsTarget += "+" + roundStat(tStat.critChance,false) + "% 暴击";
+			details += "+" + roundStat(itemStats.critChance,false) + "% 暴击";
 		}
-		if (tStat.deflection > 0) {
-			if (trinketDetailsTarget != "\n\n(") {
-				trinketDetailsTarget += "/";
+		if (itemStats.deflection > 0) {
+			if (details != "\n\n(") {
+				details += "/";
 			}
-			trinketDetailsTarget += "+" + roundStat(tStat.deflection,false) + "% 偏转";
+			details += "+" + roundStat(itemStats.deflection,false) + "% 偏转";
 		}			
-		if (tStat.maxHealth > 0) {
-			if (trinketDetailsTarget != "\n\n(") {
-				trinketDetailsTarget += "/";
+		if (itemStats.maxHealth > 0) {
+			if (details != "\n\n(") {
+				details += "/";
 			}
-			trinketDetailsTarget += "+" + roundStat(tStat.maxHealth,true) + " 血量";
+			details += "+" + roundStat(itemStats.maxHealth,true) + " 血量";
 		}
-		if (tStat.armor > 0) {
-			if (trinketDetailsTarget != "\n\n(") {
-				trinketDetailsTarget += "/";
+		if (itemStats.armor > 0) {
+			if (details != "\n\n(") {
+				details += "/";
 			}
-			trinketDetailsTarget += "+" + roundStat(tStat.armor,true) + " 护甲";
+			details += "+" + roundStat(itemStats.armor,true) + " 护甲";
 		}
-		if (tStat.weaponPower > 0) {
-			if (trinketDetailsTarget != "\n\n(") {
-				trinketDetailsTarget += "/";
+		if (itemStats.weaponPower > 0) {
+			if (details != "\n\n(") {
+				details += "/";
 			}
 			
-			trinketDetailsTarget += "+" + roundStat(tStat.weaponPower,true) + " 能量";
+			details += "+" + roundStat(itemStats.weaponPower,true) + " 能量";
 		}
 		
-		trinketDetailsTarget += ")";
+		details += ")";
 		
-		return trinketDetailsTarget;
+		return details;
 	}
 }

@@ -122,19 +122,19 @@ public partial class MainMenu : Photon.MonoBehaviour {
 			
 			if (destinationGear != -1 && grabbedInv != -1) {
 				
-				itemID invGrabID = DB.inventory [grabbedInv].id;
-				int invGrabRank = DB.inventory [grabbedInv].rank;
+				itemID savedInvID = DB.inventory [grabbedInv].id;
+				int savedInvRank = DB.inventory [grabbedInv].rank;
 				
-				itemID gearGrabID = DB.heroes.heroes [heroNo].equipment [destinationGear].id;
-				int gearGrabRank = DB.heroes.heroes [heroNo].equipment [destinationGear].rank;
+				itemID savedGearID = DB.heroes.heroes [heroNo].equipment [destinationGear].id;
+				int savedGearRank = DB.heroes.heroes [heroNo].equipment [destinationGear].rank;
 				
 				// The swap is applied to the live DB entries because compileStats reads the hero's
 				// equipment from DB. The saved copies above are what get written back afterwards.
 				DB.inventory [grabbedInv].id = DB.heroes.heroes [heroNo].equipment [destinationGear].id;
 				DB.inventory [grabbedInv].rank = DB.heroes.heroes [heroNo].equipment [destinationGear].rank;
 				
-				// grabbedItemID and grabbedItemRank are used here rather than invGrabID and
-				// invGrabRank, so the preview shows whatever item is being dragged.
+				// grabbedItemID and grabbedItemRank are used here rather than savedInvID and
+				// savedInvRank, so the preview shows whatever item is being dragged.
 				DB.heroes.heroes [heroNo].equipment [destinationGear].id = grabbedItemID;
 				DB.heroes.heroes [heroNo].equipment [destinationGear].rank = grabbedItemRank;
 				
@@ -143,19 +143,19 @@ public partial class MainMenu : Photon.MonoBehaviour {
 				// This puts the hero's real gear back after the preview. The swap above exists
 				// only so compileStats sees the candidate layout; if this restore is dropped, the
 				// preview becomes a real equip.
-				DB.heroes.heroes [heroNo].equipment [destinationGear].id = gearGrabID;
-				DB.heroes.heroes [heroNo].equipment [destinationGear].rank = gearGrabRank;
+				DB.heroes.heroes [heroNo].equipment [destinationGear].id = savedGearID;
+				DB.heroes.heroes [heroNo].equipment [destinationGear].rank = savedGearRank;
 				
-				DB.inventory [grabbedInv].id = invGrabID;
-				DB.inventory [grabbedInv].rank = invGrabRank;
+				DB.inventory [grabbedInv].id = savedInvID;
+				DB.inventory [grabbedInv].rank = savedInvRank;
 				
 			} else if (grabbedGear != -1 && destinationInv != -1) {
 				
-				itemID gearGrabID = DB.heroes.heroes [heroNo].equipment [grabbedGear].id;
-				int gearGrabRank = DB.heroes.heroes [heroNo].equipment [grabbedGear].rank;
+				itemID savedGearID = DB.heroes.heroes [heroNo].equipment [grabbedGear].id;
+				int savedGearRank = DB.heroes.heroes [heroNo].equipment [grabbedGear].rank;
 				
-				itemID invGrabID = DB.inventory [destinationInv].id;
-				int invGrabRank = DB.inventory [destinationInv].rank;
+				itemID savedInvID = DB.inventory [destinationInv].id;
+				int savedInvRank = DB.inventory [destinationInv].rank;
 				
 				
 				DB.heroes.heroes [heroNo].equipment [grabbedGear].id = DB.inventory [destinationInv].id;
@@ -168,11 +168,11 @@ public partial class MainMenu : Photon.MonoBehaviour {
 				
 				// This restores both slots so that hovering over an inventory slot never changes
 				// the saved gear or inventory.
-				DB.heroes.heroes [heroNo].equipment [grabbedGear].id = gearGrabID;
-				DB.heroes.heroes [heroNo].equipment [grabbedGear].rank = gearGrabRank;
+				DB.heroes.heroes [heroNo].equipment [grabbedGear].id = savedGearID;
+				DB.heroes.heroes [heroNo].equipment [grabbedGear].rank = savedGearRank;
 				
-				DB.inventory [destinationInv].id = invGrabID;
-				DB.inventory [destinationInv].rank = invGrabRank;
+				DB.inventory [destinationInv].id = savedInvID;
+				DB.inventory [destinationInv].rank = savedInvRank;
 				
 			}
 			
@@ -338,11 +338,8 @@ public partial class MainMenu : Photon.MonoBehaviour {
 		if (heroSpriteGroup.weaponSprites.Length != 0) {
 			
 			int weapID = (int)DB.heroes.heroes [whichHero].equipment [0].id;
-			GameObject tempWeapon = null;
-			SpriteRenderer weaponSprite = null;
-			
-			tempWeapon = (GameObject)Instantiate (Resources.Load ("Weapons/" + DB.items.items [weapID].prefab));
-			weaponSprite = tempWeapon.GetComponent<SpriteRenderer> ();
+			GameObject tempWeapon = (GameObject)Instantiate (Resources.Load ("Weapons/" + DB.items.items [weapID].prefab));
+			SpriteRenderer weaponSprite = tempWeapon.GetComponent<SpriteRenderer> ();
 			
 			for (int i = 0; i < heroSpriteGroup.weaponSprites.Length; i++) {
 				heroSpriteGroup.sprites [heroSpriteGroup.weaponSprites [i]].sprite = weaponSprite.sprite;
@@ -356,11 +353,8 @@ public partial class MainMenu : Photon.MonoBehaviour {
 			
 			if (DB.items.items [weapID].hasHandle) {
 				
-				GameObject tempWeapon = null;
-				SpriteRenderer weaponSprite = null;
-				
-				tempWeapon = (GameObject)Instantiate (Resources.Load ("Handles/" + DB.items.items [weapID].prefab));
-				weaponSprite = tempWeapon.GetComponent<SpriteRenderer> ();
+				GameObject tempWeapon = (GameObject)Instantiate (Resources.Load ("Handles/" + DB.items.items [weapID].prefab));
+				SpriteRenderer weaponSprite = tempWeapon.GetComponent<SpriteRenderer> ();
 				
 				for (int i = 0; i < heroSpriteGroup.handleSprites.Length; i++) {
 					heroSpriteGroup.sprites [heroSpriteGroup.handleSprites [i]].sprite = weaponSprite.sprite;

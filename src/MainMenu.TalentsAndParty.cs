@@ -8,14 +8,14 @@ public partial class MainMenu : Photon.MonoBehaviour
     {
         // The hero in the selected party slot indexes the hero table directly, so that slot is
         // expected to hold a real hero here and not heroID.empty.
-        int h = (int)DB.activeParty[selectedHeroSlot];
+        int heroNo = (int)DB.activeParty[selectedHeroSlot];
         PlaySound(4);
         // The price is read before talentPoints is incremented. unlearnTalent decrements first and
         // then prices, so the refund matches what was charged.
-        int talentPrice = calculateSkillPrice(h);
+        int talentPrice = calculateSkillPrice(heroNo);
         DB.skillPoints -= talentPrice; // charge the player the talent cost
-        DB.heroes.heroes[h].talentPoints++;
-        DB.heroes.heroes[h].talents[selectedPassive].active = true;
+        DB.heroes.heroes[heroNo].talentPoints++;
+        DB.heroes.heroes[heroNo].talents[selectedPassive].active = true;
         updatePassiveSkills();
 
         upgradeParticleTran.position = talentIcons[selectedPassive].transform.position + new Vector3(0, 0, -1);
@@ -32,16 +32,16 @@ public partial class MainMenu : Photon.MonoBehaviour
     }
     void unlearnTalent()
     {
-        int h = (int)DB.activeParty[selectedHeroSlot];
+        int heroNo = (int)DB.activeParty[selectedHeroSlot];
         PlaySound(5);
         // Decrementing before pricing gives the same talentPoints value that learnTalent priced
         // at, so the skill point refund equals the original cost.
-        DB.heroes.heroes[h].talentPoints--;
-        int talentPrice = calculateSkillPrice(h);
+        DB.heroes.heroes[heroNo].talentPoints--;
+        int talentPrice = calculateSkillPrice(heroNo);
         DB.skillPoints += talentPrice; // refund the talent cost
         // Unlearning costs gold on top of returning skill points.
         DB.gold -= DB.talentRefundPrice;
-        DB.heroes.heroes[h].talents[selectedPassive].active = false;
+        DB.heroes.heroes[heroNo].talents[selectedPassive].active = false;
         updatePassiveSkills();
 
         selectedPassive = -1;
@@ -163,7 +163,7 @@ public partial class MainMenu : Photon.MonoBehaviour
         {
             highlightedHero = (int)DB.activeParty[selectedHeroSlot];
             updateHeroDescription(highlightedHero);
-            partySliderSnapPosition = new Vector3((float)highlightedHero * -2.3f, partySlider.localPosition.y, partySlider.localPosition.z);
+            partySliderSnapPosition = new Vector3(highlightedHero * -2.3f, partySlider.localPosition.y, partySlider.localPosition.z);
         }
         else
         {
@@ -177,13 +177,13 @@ public partial class MainMenu : Photon.MonoBehaviour
         PlaySound(0);
         // If the chosen hero already sits in another slot, the two slots swap, so a hero never
         // appears twice in the party.
-        heroID tempHero = DB.activeParty[selectedHeroSlot];
+        heroID previousHero = DB.activeParty[selectedHeroSlot];
         DB.activeParty[selectedHeroSlot] = (heroID)highlightedHero;
         for (int i = 0; i < 4; i++)
         {
             if ((int)DB.activeParty[i] == highlightedHero && i != selectedHeroSlot)
             {
-                DB.activeParty[i] = tempHero;
+                DB.activeParty[i] = previousHero;
             }
         }
         UISliders[24].show = true;
